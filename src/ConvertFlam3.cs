@@ -8,7 +8,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
 
-public static class ConvertFlam3
+public static partial class ConvertFlam3
 {
     [Serializable]
     internal class SpaceJoiner : OptimizedClosures.FSharpFunc<string, string, string>

@@ -22,6 +22,26 @@ public static partial class Helper
         return parent.AppendChild(child);
     }
 
+    [SpecialName]
+    [CompilationArgumentCounts(new int[] { 1, 1 })]
+    public static string op_AtBangGreater(XmlNode node, string attribute)
+    {
+        XmlAttribute a = node.Attributes[attribute];
+        if (a == null)
+            throw new Exception("Missing attribute " + attribute + " in element " + node.Name);
+        return a.Value;
+    }
+
+    [SpecialName]
+    [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
+    public static string op_AtQmarkGreater(XmlNode node, string attribute, string defaultValue)
+    {
+        XmlAttribute a = node.Attributes[attribute];
+        if (a == null)
+            return defaultValue;
+        return a.Value;
+    }
+
     [Serializable]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [DebuggerDisplay("{__DebugDisplay(),nq}")]
@@ -202,6 +222,11 @@ public static partial class Helper
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public Serial @this;
+
+        internal TaskLoop(Serial @this)
+        {
+            this.@this = @this;
+        }
 
         internal void Invoke()
         {

@@ -2,7 +2,7 @@ using System;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 
-public static class Program {
+public static partial class Program {
   [System.Runtime.CompilerServices.SpecialName]
   internal static FSharpChoice<Tuple<FSharpList<string>, FSharpList<string>>, Tuple<Tuple<string, string>, FSharpList<string>>, Tuple<FSharpList<string>, FSharpList<string>>, Tuple<Tuple<string, string>, FSharpList<string>>, Tuple<FSharpList<string>, FSharpList<string>>, Tuple<string, FSharpList<string>>, FSharpList<string>> ParseArgs(FSharpList<string> args) {
     int _arg1 = args.Length;

@@ -42,7 +42,7 @@ public static partial class CompilerDriver
 
   [Serializable]
   [CompilationMapping(SourceConstructFlags.ObjectType)]
-  public class CompilerService : IDisposable
+  public partial class CompilerService : IDisposable
   {
     internal System.IO.Pipes.NamedPipeServerStream Pipe;
     public CompilerService(System.IO.Pipes.NamedPipeServerStream pipe) {

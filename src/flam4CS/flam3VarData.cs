@@ -4,6 +4,7 @@ using System.Linq;
 using App.BitMasks;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
+using Internals = App.BitMasks;
 using Tupa = System.Tuple<string, string>;
 using Tupa2 = System.Tuple<string, Microsoft.FSharp.Collections.FSharpList<string>>;
 

@@ -5,10 +5,9 @@ using System.IO;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Cloo;
-using FlameData;
-using GPUMem;
-using Helpers;
-using CompilerDriver;
+using static FlameData;
+using static GPUMem;
+using static CompilerDriver;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
 using Microsoft.FSharp.Collections;
@@ -385,14 +384,14 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 kernel.SetValueArgument<int>(1, (int)this.xdimension);
                 kernel.SetValueArgument<int>(2, (int)this.ydimension);
                 kernel.SetValueArgument<int>(3, (int)this.bufferManager._pageSize);
-                FlameData.Affine part = flame.viewportValue.pn;
+                FlameData.Affine part = flame.viewportValue.minimumCoverageValue;
                 float area = (float)Math.Sqrt((double)((part.coefficientAValue * part.coefficientAValue + part.coefficientBValue * part.coefficientBValue + part.coefficientCValue * part.coefficientCValue)));
                 float l = (float)Math.Sqrt((double)((part.coefficientEValue * part.coefficientEValue + part.coefficientFValue * part.coefficientFValue + part.coefficientGValue * part.coefficientGValue)));
                 kernel.SetValueArgument<float>(4, area * 2f);
                 kernel.SetValueArgument<float>(5, l * 2f);
-                kernel.SetValueArgument<float>(6, flame.gamutValue.pp);
-                kernel.SetValueArgument<float>(7, flame.gamutValue.pq);
-                kernel.SetValueArgument<float>(8, flame.gamutValue.pr);
+                kernel.SetValueArgument<float>(6, flame.gamutValue.brightnessValue);
+                kernel.SetValueArgument<float>(7, flame.gamutValue.gammaValue);
+                kernel.SetValueArgument<float>(8, flame.gamutValue.vibrancyValue);
                 kernel.SetValueArgument<float>(9, numIters);
                 long[] numArray2 = new long[]
     {
@@ -769,7 +768,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -842,7 +841,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -915,7 +914,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -988,7 +987,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -1200,7 +1199,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.@this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.@this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -1276,7 +1275,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.@this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.@this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -1450,7 +1449,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 }
                 else if (this.pc != 2)
                 {
-                    this.@enum = this.@this.clDevices.GetEnumerator();
+                    this.@enum = ((IEnumerable<CLDevice>) this.@this.clDevices).GetEnumerator();
                     this.pc = 2;
                 }
                 if (resume && this.@enum.MoveNext())
@@ -1459,9 +1458,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                     this.pc = 3;
 
                     if (this.device.Device.ImageSupport == flag)
-                        this.current = new ComputeImage2D(this.device.Context, ComputeMemoryFlags.ReadOnly, new ComputeImageFormat(ComputeImageChannelOrder.Rgba, ComputeImageChannelType.Float), this.flame.paletteValue.pm.Length, 1, 0L, IntPtr.Zero);
+                        this.current = new ComputeImage2D(this.device.Context, ComputeMemoryFlags.ReadOnly, new ComputeImageFormat(ComputeImageChannelOrder.Rgba, ComputeImageChannelType.Float), this.flame.paletteValue.dataValue.Length, 1, 0L, IntPtr.Zero);
                     else
-                        this.current = new ComputeBuffer<float>(this.device.Context, ComputeMemoryFlags.ReadOnly, (long)(this.flame.paletteValue.pm.Length * 4));
+                        this.current = new ComputeBuffer<float>(this.device.Context, ComputeMemoryFlags.ReadOnly, (long)(this.flame.paletteValue.dataValue.Length * 4));
                     return 1;
                 }
                 this.pc = 4;
@@ -1767,7 +1766,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             if (this.pc != 2 && this.pc != 3)
             {
                 this.Mapper = new FourFloatTupleSequenceFunc();
-                this.sources = this.flame.paletteValue.pm;
+                this.sources = this.flame.paletteValue.dataValue;
                 this.pc = 2;
                 next = SeqModule.Concat<IEnumerable<float>, float>(SeqModule.Map<Tuple<float, float, float, float>, IEnumerable<float>>(this.Mapper, this.sources));
                 return 2;

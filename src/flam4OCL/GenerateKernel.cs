@@ -1,5 +1,5 @@
 using Cloo;
-using FlameData;
+using static FlameData;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

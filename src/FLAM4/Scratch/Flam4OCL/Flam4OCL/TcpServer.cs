@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
-using TcpCommands;
+using static TcpCommands;
 using System.IO;
 using System.Threading;
 using System.Drawing.Imaging;
