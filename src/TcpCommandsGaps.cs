@@ -1,0 +1,23 @@
+using System;
+using System.IO;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Collections;
+
+public static partial class TcpCommands
+{
+  public static byte[] streamToBuf(Stream stream)
+{
+  byte[] buf = ArrayModule.ZeroCreate<byte>((int) stream.Length);
+  FSharpAsync.RunSynchronously<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new TcpCommands.StreamBufferFunction(stream, buf)), (FSharpOption<int>) null, (FSharpOption<System.Threading.CancellationToken>) null);
+  return buf;
+}
+
+  internal partial class StreamBufferFunction
+{
+  public override FSharpAsync<Unit> Invoke(Unit unitVar)
+{
+  return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, Unit>(CommonExtensions.AsyncRead(this.Source, this.buf, (FSharpOption<int>) null, (FSharpOption<int>) null), new TcpCommands.ZeroAsyncFunction());
+}
+}
+}
