@@ -216,6 +216,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         public void createKernal(FlameParameter flame, bool verbose, long xdim, long ydim)
         {
             bool flag = true;
+            this.xdimension = xdim; this.ydimension = ydim;
             clRenderBatchProgram = ArrayModule.Create<ComputeProgram>(clDevices.Length, null);
             clClearBufferProgram = ArrayModule.Create<ComputeProgram>(clDevices.Length, null);
             clPostProcessProgram = ArrayModule.Create<ComputeProgram>(clDevices.Length, null);
@@ -848,7 +849,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 {
                     this.device = this.@enum.Current;
                     this.pc = 3;
-                    this.current = new ComputeBuffer<uint>(this.device.Context, ComputeMemoryFlags.ReadWrite, (Core.renderBatchGlobalSize[0] * Core.renderBatchGlobalSize[1] >> 5)); // Divided by 32 (shift right 5)
+                    this.current = new ComputeBuffer<uint>(this.device.Context, ComputeMemoryFlags.ReadWrite, Core.renderBatchGlobalSize[0] * Core.renderBatchGlobalSize[1]); // one entry per thread: renderBatch reads stateStacks[global id]
                     return 1;
                 }
                 this.pc = 4;

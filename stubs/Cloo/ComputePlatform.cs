@@ -38,13 +38,16 @@ namespace Cloo
         {
             get
             {
-                if (platforms != null) return platforms;
-                uint count;
-                Cl.Check(Cl.Api.GetPlatformIDs(0, null, &count));
-                var ids = new IntPtr[count];
-                fixed (IntPtr* p = ids) Cl.Check(Cl.Api.GetPlatformIDs(count, p, null));
-                platforms = ids.Select(id => new ComputePlatform(id)).ToList().AsReadOnly();
-                return platforms;
+                lock (typeof(ComputePlatform))
+                {
+                    if (platforms != null) return platforms;
+                    uint count;
+                    Cl.Check(Cl.Api.GetPlatformIDs(0, null, &count));
+                    var ids = new IntPtr[count];
+                    fixed (IntPtr* p = ids) Cl.Check(Cl.Api.GetPlatformIDs(count, p, null));
+                    platforms = ids.Select(id => new ComputePlatform(id)).ToList().AsReadOnly();
+                    return platforms;
+                }
             }
         }
 

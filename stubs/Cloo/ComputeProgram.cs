@@ -8,7 +8,7 @@ using Silk.NET.OpenCL;
 
 namespace Cloo
 {
-    public class ComputeProgram
+    public class ComputeProgram : IDisposable
     {
         readonly IntPtr handle;
         readonly ComputeContext context;
@@ -62,9 +62,14 @@ namespace Cloo
             Cl.Check(err);
             return new ComputeKernel(kernel);
         }
+
+        public void Dispose()
+        {
+            Cl.Api.ReleaseProgram(handle);
+        }
     }
 
-    public class ComputeKernel
+    public class ComputeKernel : IDisposable
     {
         internal ComputeKernel(IntPtr handle) { Handle = handle; }
 
@@ -87,6 +92,11 @@ namespace Cloo
             {
                 pin.Free();
             }
+        }
+
+        public void Dispose()
+        {
+            Cl.Api.ReleaseKernel(Handle);
         }
     }
 }
