@@ -41,7 +41,7 @@ public class LoadFlam4Tests
 
   [Fact]
   public void OpenFlam4LoadsNodesLinksOffsetsPaletteAndCode() {
-    string folder = Path.GetDirectoryName(typeof(LoadFlam4).Assembly.Location);
+    string folder = AppDomain.CurrentDomain.BaseDirectory;
     File.WriteAllText(Path.Combine(folder, "loadflam4tests_vars.xml"), "<flam4><code><var name='lin' parameters=''>\n    return pos;\n  </var></code></flam4>");
     FlameData.FlameParameter flame = Open(Flame);
 

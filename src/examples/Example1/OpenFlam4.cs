@@ -38,7 +38,7 @@ public static partial class LoadFlam4
   public static FlameData.FlameParameter OpenFlam4(Stream stream) {
     XmlDocument flam4XML = new XmlDocument();
     flam4XML.Load(stream);
-    string programFolder = Path.GetDirectoryName(typeof(LoadFlam4).Assembly.Location);
+    string programFolder = AppDomain.CurrentDomain.BaseDirectory;
     FSharpList<XmlDocument> includedXML = FSharpList<XmlDocument>.Cons(flam4XML, ListModule.OfSeq<XmlDocument>(flam4XML.SelectNodes("//include").Cast<XmlNode>().Select(inc => {
       XmlDocument included = new XmlDocument();
       included.Load(Path.Combine(programFolder, Helper.op_AtBangGreater(inc, "file")));
