@@ -27,24 +27,10 @@ public static partial class GPUMem
             return result;
         return LanguagePrimitives.GenericComparer.Compare(@this.RequestTotalRadius, obj.RequestTotalRadius);
     }
+    // the same order as Comparison: the fields are longs, so < and > agree with the generic comparer
     internal static int Comparison_(BufferRequest @this, BufferRequest other, Unit unitVar)
     {
-        int result = @this.RequestHeight < other.RequestHeight ? -1 : (@this.RequestHeight > other.RequestHeight ? 1 : 0);
-        if (result < 0)
-            return result;
-        else if (0 < result)
-            return result;
-        result = @this.RequestChannels < other.RequestChannels ? -1 : (@this.RequestChannels > other.RequestChannels ? 1 : 0);
-        if (result < 0)
-            return result;
-        else if (0 < result)
-            return result;
-        result = @this.RequestSliceRadius < other.RequestSliceRadius ? -1 : (@this.RequestSliceRadius > other.RequestSliceRadius ? 1 : 0);
-        if (result < 0)
-            return result;
-        else if (0 < result)
-            return result;
-        return @this.RequestTotalRadius < other.RequestTotalRadius ? -1 : (@this.RequestTotalRadius > other.RequestTotalRadius ? 1 : 0);
+        return Comparison(@this, other, unitVar);
     }
     internal partial class PageMemoryInitializer
     {
