@@ -20,13 +20,12 @@ public class BufferManagerTests
         return new GPUMem.CLDevice(device, context, new ComputeCommandQueue(context, device, ComputeCommandQueueFlags.None), 3, new ComputeEvent[3], null, platform);
     }
 
-    static GPUMem.BufferManager Manager(GPUMem.CLDevice dev)
+    static GPUMem.BufferManager Manager(GPUMem.CLDevice dev, long width = 3L, long height = 2796203L)
     {
         // the clearBuffer program as Core's createKernal compiles it
         var program = new ComputeProgram(dev.clContext, "kernel void clearBuffer(global float4* buffer, int xdim, int ydim)\n{\n    int x = get_global_id(0);\n    int y = get_global_id(1);\n    if ((x < xdim) && (y < ydim))\n        buffer[y*xdim+x] = (float4)(0.0f,0.0f,0.0f,0.0f);\n}\n");
         program.Build(new ReadOnlyCollection<ComputeDevice>(new List<ComputeDevice> { dev.clDevice }), "", null, IntPtr.Zero);
-        var manager = new GPUMem.BufferManager(new GPUMem.BufferRequest(3L, 2796203L, 4L, 0L, 0L), FSharpList<GPUMem.CLDevice>.Cons(dev, FSharpList<GPUMem.CLDevice>.Empty), new[] { program });
-        Assert.Equal(3L, manager.numSlices);
+        var manager = new GPUMem.BufferManager(new GPUMem.BufferRequest(width, height, 4L, 0L, 0L), FSharpList<GPUMem.CLDevice>.Cons(dev, FSharpList<GPUMem.CLDevice>.Empty), new[] { program });
         return manager;
     }
 
@@ -58,6 +57,7 @@ public class BufferManagerTests
         GPUMem.CLDevice dev = Device();
         using (GPUMem.BufferManager m = Manager(dev))
         {
+            Assert.Equal(3L, m.numSlices);
             long pageFloats = m.pageSize / 4L;
             for (int p = 0; p < 3; p++)
             {
@@ -110,6 +110,17 @@ public class BufferManagerTests
             }
             Assert.Equal(new[] { 0, 1, 2 }, visited);
             Assert.Equal(new[] { 10f, 20f, 30f }, m.outputBuffers().Select(page => page[5]));
+        }
+    }
+
+    [Fact]
+    public void PagesHoldWholeColumnsWhenTheWidthDoesNotDivideBySlices()
+    {
+        // 4195 x 1000 float4 pixels exceed one 64 MB slice; the kernel lays each of the two pages out as ceil(4195 / 2) columns
+        using (GPUMem.BufferManager m = Manager(Device(), 4195L, 1000L))
+        {
+            Assert.Equal(2L, m.numSlices);
+            Assert.True(m.pageSize >= 2098L * 1000L * 16L, "page size " + m.pageSize);
         }
     }
 }

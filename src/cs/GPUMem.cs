@@ -752,7 +752,7 @@ public static partial class GPUMem
         [CompilationArgumentCounts(new int[] {1, 1})]
         internal long sliceMemorySize(BufferRequest buffer, long slices)
         {
-            return buffer.NumChannels * 4L * (long)Math.Ceiling((double)((buffer.Width + (buffer.TotalRadius - buffer.SliceRadius) * 2L) * (buffer.Height + buffer.TotalRadius * 2L)) / (double)slices + (buffer.Height + buffer.TotalRadius * 2L) * buffer.SliceRadius * 2L);
+            return buffer.NumChannels * 4L * ((long)Math.Ceiling((double)(buffer.Width + (buffer.TotalRadius - buffer.SliceRadius) * 2L) / (double)slices) * (buffer.Height + buffer.TotalRadius * 2L) + (buffer.Height + buffer.TotalRadius * 2L) * buffer.SliceRadius * 2L);
         }
     }
     [Serializable]
