@@ -20,25 +20,7 @@ public static partial class GenerateKernel  {
             {
               DecisionTree.Branch thisBranch = (DecisionTree.Branch)this;
               DecisionTree.Branch objBranch = (DecisionTree.Branch)other;
-              float item = thisBranch.item1;
-              float item2 = objBranch.item1;
-              int num;
-              if (item < item2)
-              {
-                num = -1;
-              }
-              else if (item > item2)
-              {
-                num = 1;
-              }
-              else if (item == item2)
-              {
-                num = 0;
-              }
-              else
-              {
-                num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, item, item2);
-              }
+              int num = CompareFloats(comp, thisBranch.item1, objBranch.item1);
               if (num != 0)
               {
                 return num;
