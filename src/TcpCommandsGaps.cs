@@ -17,7 +17,20 @@ public static partial class TcpCommands
 {
   public override FSharpAsync<Unit> Invoke(Unit unitVar)
 {
-  return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, Unit>(CommonExtensions.AsyncRead(this.Source, this.buf, (FSharpOption<int>) null, (FSharpOption<int>) null), new TcpCommands.ZeroAsyncFunction());
+  return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<byte[], Unit>(CommonExtensions.AsyncReadBytes(this.Source, this.buf.Length), new TcpCommands.CopyToBufferFunction(this.buf));
+}
+}
+
+  internal class CopyToBufferFunction : FSharpFunc<byte[], FSharpAsync<Unit>>
+{
+    public byte[] buf;
+  internal CopyToBufferFunction ( byte[] buf) {
+    this.buf = buf;
+  }
+  public override FSharpAsync<Unit> Invoke(byte[] bytes)
+{
+  Array.Copy(bytes, this.buf, bytes.Length);
+  return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 }
 }
 }

@@ -79,19 +79,69 @@ public class TcpServerTests
                 Assert.Equal(48, image.Height);
             }
 
-            // after End the connection's loop reads no more commands: a further Convert gets no answer
+            // after End the connection's loop reads no more commands and the server closes the connection
             Send(s, TcpCommands.command.End);
-            Send(s, TcpCommands.command.NewConvert(Text(Flam3)));
-            Assert.False(s.Poll(3000000, SelectMode.SelectRead));
+            s.ReceiveTimeout = 10000;
+            Assert.Equal(0, s.Receive(new byte[1]));
         }
     }
 
-    static string AskPolicy(string request)
+    [Fact]
+    public void ACommandThatFailsClosesOnlyItsConnection()
+    {
+        Assert.NotNull(server.Value);
+        using (Socket s = Connect(4530))
+        {
+            Send(s, TcpCommands.command.NewConvert(Text("not a flam3 file")));
+            s.ReceiveTimeout = 10000;
+            Assert.Equal(0, s.Receive(new byte[1]));
+        }
+        using (Socket s = Connect(4530))
+        {
+            XmlDocument flam4 = new XmlDocument();
+            flam4.Load(new MemoryStream(Ask(s, TcpCommands.command.NewConvert(Text(Flam3)), 30000)));
+            Assert.Equal("flam4", flam4.DocumentElement.Name);
+        }
+    }
+
+    [Fact]
+    public void ReceiveStreamWaitsForSplitMessagesAndFailsWhenThePeerCloses()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        using (Socket s = Connect(((IPEndPoint)listener.LocalEndpoint).Port))
+        using (Socket peer = listener.AcceptSocket())
+        {
+            // a 261-byte message whose length prefix arrives in two pieces
+            byte[] payload = new byte[261];
+            for (int i = 0; i < payload.Length; i++)
+                payload[i] = (byte)(i + 1);
+            MemoryStream got = new MemoryStream();
+            var receiving = FSharpAsync.StartAsTask(AsyncSockets.ReceiveStreamAsync(s, got), null, null);
+            peer.Send(BitConverter.GetBytes(payload.Length), 0, 1, SocketFlags.None);
+            System.Threading.Thread.Sleep(300);
+            peer.Send(BitConverter.GetBytes(payload.Length), 1, 3, SocketFlags.None);
+            peer.Send(payload);
+            Assert.True(receiving.Wait(10000));
+            Assert.Equal(payload, got.ToArray());
+
+            // the peer closes after 10 of 100 announced bytes
+            peer.Send(BitConverter.GetBytes(100));
+            peer.Send(new byte[10]);
+            peer.Shutdown(SocketShutdown.Send);
+            Assert.Throws<EndOfStreamException>(() => Run(AsyncSockets.ReceiveStreamAsync(s, new MemoryStream()), 10000));
+        }
+        listener.Stop();
+    }
+
+    static string AskPolicy(string request, bool cutShort = false)
     {
         Assert.NotNull(policyServer.Value);
         using (Socket s = Connect(943))
         {
             Run(AsyncSockets.SendBuffersAsync(s, Encoding.UTF8.GetBytes(request), SocketFlags.None), 10000);
+            if (cutShort)
+                s.Shutdown(SocketShutdown.Send);
             byte[] buf = new byte[4096];
             int received = 0, n;
             while ((n = Run(AsyncSockets.ReceiveAsync(s, buf, SocketFlags.None, received), 10000)) > 0)
@@ -110,5 +160,7 @@ public class TcpServerTests
         Assert.Equal("4530", doc.SelectSingleNode("//grant-to/socket-resource/@port").Value);
         // the same length, but not the request: closed without an answer
         Assert.Equal("", AskPolicy("<policy-file-reqvest/>"));
+        // the client stops before the whole request: closed without an answer
+        Assert.Equal("", AskPolicy("<policy-file", true));
     }
 }

@@ -140,8 +140,7 @@ public static partial class AsyncSockets {
     }
     public override FSharpAsync<Unit> Invoke(Unit unit) {
       this.stream.Position = 0L;
-      byte[] payload = ArrayModule.Create<byte>((int) this.stream.Length, 0);
-      this.stream.Read(payload, 0, payload.Length);
+      byte[] payload = TcpCommands.streamToBuf(this.stream);
       byte[] lengthBytes = BitConverter.GetBytes(payload.Length);
       return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, Unit>(AsyncSockets.SendBuffersAsync(this.socket, lengthBytes, SocketFlags.None), new SendBufferAfterLength(this.socket, payload));
     }
@@ -163,6 +162,8 @@ public static partial class AsyncSockets {
       this.received = received;
     }
     public override FSharpAsync<Unit> Invoke(int count) {
+      if (count == 0)
+        throw new EndOfStreamException("The connection closed before the whole message arrived");
       this.received.contents = this.received.contents + count;
       return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
     }
@@ -217,7 +218,8 @@ public static partial class AsyncSockets {
     public override FSharpAsync<Unit> Invoke(Unit unit) {
       this.stream.Position = 0L;
       byte[] lengthBytes = ArrayModule.Create<byte>(sizeof(int), 0);
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, Unit>(AsyncSockets.ReceiveAsync(this.socket, lengthBytes, SocketFlags.None, 0), new ReadPayloadAfterLength(this.socket, this.stream, lengthBytes));
+      FSharpRef<int> received = new FSharpRef<int>(0);
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Combine<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.While(new ReceiveLoopCondition(lengthBytes, received), ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new ReceiveChunk(this.socket, lengthBytes, received))), ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.Return<int>(sizeof(int)), new ReadPayloadAfterLength(this.socket, this.stream, lengthBytes)));
     }
   }
 }

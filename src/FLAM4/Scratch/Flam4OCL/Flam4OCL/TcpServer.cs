@@ -15,15 +15,37 @@ public static class Flam4Server
     public class Flam4Connection
     {
         internal Socket client;
+        internal Flam4Server.ConnectionServer server;
         public Flam4Connection(Socket client, string id, Flam4Server.ConnectionServer server)
         {
             this.client = client;                    
+            this.server = server;
         }
 
         public void start()
         {            
-            var comp = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new Flam4Server.ConnectionLoop(this));
-            Microsoft.FSharp.Control.FSharpAsync.Start(comp, (Microsoft.FSharp.Core.FSharpOption<System.Threading.CancellationToken>)null);
+            var comp = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.TryFinally<Microsoft.FSharp.Core.Unit>(Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new Flam4Server.ConnectionLoop(this)), new Flam4Server.CloseConnection(this));
+            Microsoft.FSharp.Control.FSharpAsync.Start(Microsoft.FSharp.Control.FSharpAsync.Ignore(Microsoft.FSharp.Control.FSharpAsync.Catch(comp)), (Microsoft.FSharp.Core.FSharpOption<System.Threading.CancellationToken>)null);
+        }
+    }
+
+    [Serializable]
+    internal class CloseConnection : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>
+    {
+        public Flam4Server.Flam4Connection connection;
+
+        internal CloseConnection(Flam4Server.Flam4Connection connection)
+        {
+            this.connection = connection;
+        }
+        public override Microsoft.FSharp.Core.Unit Invoke(Microsoft.FSharp.Core.Unit unitVar)
+        {
+            this.connection.client.Close();
+            lock (this.connection.server.clients)
+            {
+                this.connection.server.clients.Remove(this.connection);
+            }
+            return null;
         }
     }
 
@@ -206,14 +228,20 @@ public static class Flam4Server
 
             var msg = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Received connection");
             Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, msg);            
-            var clientNo = this.clientNo;
-            var value = clientNo.contents + 1;
-            clientNo.contents = value;
+            lock (this.clients)
+            {
+                var clientNo = this.clientNo;
+                var value = clientNo.contents + 1;
+                clientNo.contents = value;
+            }
             IAsyncResult res = this.listener.BeginAccept((AsyncCallback)(new Flam4Server.AcceptCallback(this)).Invoke, (object)null);
             var client = this.listener.EndAccept(ar);
             var connection = new Flam4Server.Flam4Connection(client, "client " + this.clientNo.ToString(), this);
+            lock (this.clients)
+            {
+                this.clients.Add(connection);
+            }
             connection.start();
-            this.clients.Add(connection);            
         }             
     }        
 
@@ -316,14 +344,19 @@ public static class Flam4Server
             try
             {
                 var received = this.received;
-                var value = received.contents + this.connection.Client.EndReceive(res);
+                var count = this.connection.Client.EndReceive(res);
+                var value = received.contents + count;
                 received.contents = value;
                 if (Thread.VolatileRead(ref SocketPolicyConnection.staticInitCounter) < 3)
                 {
                     Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
                 }
 
-                if (this.received.contents < SocketPolicyConnection.policyRequestString.Length)
+                if (count == 0)
+                {
+                    this.connection.Close();
+                }
+                else if (this.received.contents < SocketPolicyConnection.policyRequestString.Length)
                 {
                     var socket = this.connection.Client;
                     var buffer = this.buffer;
