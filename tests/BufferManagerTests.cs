@@ -123,4 +123,13 @@ public class BufferManagerTests
             Assert.True(m.pageSize >= 2098L * 1000L * 16L, "page size " + m.pageSize);
         }
     }
+
+    [Fact]
+    public void AColumnTooTallForOneSliceWithItsSliceRadiusIsRefused()
+    {
+        // a 16 MB column fits in 64 MB, but with a slice radius of 8 every slice needs 17 columns
+        var build = System.Threading.Tasks.Task.Run(() => new GPUMem.BufferManager(new GPUMem.BufferRequest(100L, 1000000L, 4L, 8L, 8L), FSharpList<GPUMem.CLDevice>.Empty, null));
+        Assert.True(((IAsyncResult)build).AsyncWaitHandle.WaitOne(10000), "still looking for a slice layout");
+        Assert.Equal("Impossibly large buffer size requested", build.Exception.InnerException.Message);
+    }
 }

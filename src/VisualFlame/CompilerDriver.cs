@@ -27,8 +27,7 @@ public static partial class CompilerDriver
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public CompilerDriver.CompilerService @this;
     public override FSharpAsync<byte[]> Invoke(byte[] sizeBytes) {
-      byte[] buf = ArrayModule.Create<byte>(System.BitConverter.ToInt32(sizeBytes, 0), (byte)(0));
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<int, byte[]>(CommonExtensions.AsyncRead((Stream)this.@this.Pipe, buf, (FSharpOption<int>)(null), (FSharpOption<int>)(null)), new CompilerDriver.ReturnBufferFunc(buf));
+      return CommonExtensions.AsyncReadBytes((Stream)this.@this.Pipe, System.BitConverter.ToInt32(sizeBytes, 0));
     }
   }
   [Serializable]

@@ -21,34 +21,35 @@ public static class ExportPNG
   }
   [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, })]
   public static void writeImage(float[][] buffer, long xdim, long ydim, Stream output, string format) {
-    Bitmap bmp = new Bitmap((int)xdim, (int)ydim, PixelFormat.Format24bppRgb);
-    Rectangle rect = new Rectangle(0, 0, (int)xdim, (int)ydim);
-    BitmapData bmd = bmp.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
-    int pitch = bmd.Stride;
-    byte[] pixels = ArrayModule.Create<byte>(pitch * (int)ydim, (byte)(0));
-    for (int p = 0; p < buffer.Length; ++p) {
-      for (int i = 0; i <= buffer[p].Length/4 - 1; ++i) {
-        int c_x = (int)Math.Ceiling((double)xdim / buffer.Length);
-        int y = i / c_x;
-        int x = ((p - y) * c_x + i);
-        if (x < (int)xdim && y < (int)ydim) {
-          WriteClampedPixel(buffer, ydim, pitch, pixels, p, i, y, x, (Unit)null);
+    using (Bitmap bmp = new Bitmap((int)xdim, (int)ydim, PixelFormat.Format24bppRgb)) {
+      Rectangle rect = new Rectangle(0, 0, (int)xdim, (int)ydim);
+      BitmapData bmd = bmp.LockBits(rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+      int pitch = bmd.Stride;
+      byte[] pixels = ArrayModule.Create<byte>(pitch * (int)ydim, (byte)(0));
+      for (int p = 0; p < buffer.Length; ++p) {
+        for (int i = 0; i <= buffer[p].Length/4 - 1; ++i) {
+          int c_x = (int)Math.Ceiling((double)xdim / buffer.Length);
+          int y = i / c_x;
+          int x = ((p - y) * c_x + i);
+          if (x < (int)xdim && y < (int)ydim) {
+            WriteClampedPixel(buffer, ydim, pitch, pixels, p, i, y, x, (Unit)null);
+          }
         }
       }
+      Marshal.Copy(pixels, 0, bmd.Scan0, pixels.Length);
+      bmp.UnlockBits(bmd);
+      var f = format.ToLower();
+      bmp.Save(output, (string.Equals(f, ".bmp") ? ImageFormat.Bmp :
+                        string.Equals(f, ".emf") ? ImageFormat.Emf :
+                        string.Equals(f, ".exif") ? ImageFormat.Exif :
+                        string.Equals(f, ".gif") ? ImageFormat.Gif :
+                        string.Equals(f, ".icon") ? ImageFormat.Icon :
+                        string.Equals(f, ".jpeg") ? ImageFormat.Jpeg :
+                        string.Equals(f, ".png") ? ImageFormat.Png :
+                        string.Equals(f, ".tiff") ? ImageFormat.Tiff :
+                        string.Equals(f, ".wmf") ? ImageFormat.Wmf :
+                        PrintfModule.PrintFormatToStringThen<ImageFormat, FSharpFunc<string, ImageFormat>>((FSharpFunc<string, ImageFormat>)(new FormatFailure()), new PrintfFormat<FSharpFunc<string, ImageFormat>, Unit, string, ImageFormat, string>("Bad image format: %s")).Invoke(format)));
     }
-    Marshal.Copy(pixels, 0, bmd.Scan0, pixels.Length);
-    bmp.UnlockBits(bmd);
-    var f = format.ToLower();
-    bmp.Save(output, (string.Equals(f, ".bmp") ? ImageFormat.Bmp :
-                      string.Equals(f, ".emf") ? ImageFormat.Emf :
-                      string.Equals(f, ".exif") ? ImageFormat.Exif :
-                      string.Equals(f, ".gif") ? ImageFormat.Gif :
-                      string.Equals(f, ".icon") ? ImageFormat.Icon :
-                      string.Equals(f, ".jpeg") ? ImageFormat.Jpeg :
-                      string.Equals(f, ".png") ? ImageFormat.Png :
-                      string.Equals(f, ".tiff") ? ImageFormat.Tiff :
-                      string.Equals(f, ".wmf") ? ImageFormat.Wmf :
-                      PrintfModule.PrintFormatToStringThen<ImageFormat, FSharpFunc<string, ImageFormat>>((FSharpFunc<string, ImageFormat>)(new FormatFailure()), new PrintfFormat<FSharpFunc<string, ImageFormat>, Unit, string, ImageFormat, string>("Bad image format: %s")).Invoke(format)));
   }
 
   // Closures

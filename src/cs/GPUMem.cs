@@ -645,7 +645,7 @@ public static partial class GPUMem
             this.clClearBufferProgram = clClearBufferProgram;
             long paddedHeight = requestedBuffer.Height + requestedBuffer.TotalRadius * 2L;
             long columnSize = paddedHeight * requestedBuffer.NumChannels * 4L;
-            if (columnSize > 67108864L)
+            if (columnSize * (1L + requestedBuffer.SliceRadius * 2L) > 67108864L)
                 throw new Exception("Impossibly large buffer size requested");
             else
             {
@@ -681,6 +681,8 @@ public static partial class GPUMem
             globalSize[0] = localSize[0] * (long)(float)Math.Ceiling((double)(_pageSize / 16f / localSize[0]));
             globalSize[1] = localSize[1] * (long)(float)Math.Ceiling((double)((float)activeSliceCounts[deviceIndex] / (float)localSize[1]));
             Devices[deviceIndex].Queue.Execute(clearKernels[deviceIndex], null, globalSize, localSize, null);
+            foreach (ComputeKernel kernel in clearKernels)
+                kernel.Dispose();
         }
         public void offLoadBuffersAccum(int deviceIndex)
         {
@@ -776,7 +778,7 @@ public static partial class GPUMem
             long allowedMemory;
             ComputeDevice clDevice = device.Device;
             allowedMemory = (long)(clDevice.MaxMemoryAllocationSize * 0.95);
-            return Math.Min((long)Math.Ceiling((double)allowedMemory / (double)this.@this._pageSize), this.@this.slices);
+            return Math.Min((long)Math.Floor((double)allowedMemory / (double)this.@this._pageSize), this.@this.slices);
         }
     }
     [Serializable]

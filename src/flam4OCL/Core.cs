@@ -408,6 +408,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 FSharpFunc<int, long>.InvokeFast<Unit>(new PostProcessPageFunc(clo1), piund.contents[0].AbsolutePage + 1, bufferManager.slices);
                 clDevices[0].Queue.Execute(kernel, (long[])null, numArray1, numArray2, (ICollection<ComputeEvent>)null);
                 clDevices[0].Queue.Finish();
+                kernel.Dispose();
                 piund.contents = bufferManager.getSinglePage(new BufferData(
                     true, true,
                     new ReplaceBufferPagesFuncB(bufferManager)), 

@@ -1304,7 +1304,7 @@ public static partial class GenerateKernel  {
     string code = GenerateKernel.CreateNextXformReplacer(nextXformRX, nextXformCode).Invoke(GenerateKernel.ReplaceNextNodes(nextNodeRX, nextNodeCode, kernelTemplate));
     code = pointXchgRX.Replace(GenerateKernel.CreateVariationDefReplacer(varRX, insideVarRX, varCodeRX, varParamRX, variationRepo).Invoke(code), "void storePoint(float4 point, local volatile unsigned int * pointOffset,local volatile float * pointStage, global volatile float* pointPool)\r\n{\r\n    unsigned int index = get_local_id(0);\r\n    pointStage[index*4] = point.x;\r\n    pointStage[index*4+1]=point.y;\r\n    pointStage[index*4+2]=point.z;\r\n    pointStage[index*4+3]=point.w;\r\n    for (int n = 0; n < 4; n++)\r\n        pointPool[pointOffset[index]+n]=pointStage[index*4+n];\r\n}");
     code = numNodesRX.Replace(code, xformNodeRepo.Values.Count.ToString(CultureInfo.InvariantCulture));
-    code = pragmasRX.Replace(code, "#pragma OPENCL_EXTENSION cl_khr_fp64 : disable");
+    code = pragmasRX.Replace(code, "#pragma OPENCL EXTENSION cl_khr_fp64 : disable");
     code = rasterizePointRX.Replace(code, rasterizePointCode);
     code = readPaletteRX.Replace(code, readPaletteFunc);
     code = paletteSamplerRX.Replace(code, paletteSampler2);
