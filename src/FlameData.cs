@@ -515,7 +515,7 @@ public static partial class FlameData {
       num2=LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comparer, left, right);}
      if(num2<0) {
       return num2;}
-     return FlameData.nk(this,obj,num2,(null));}
+     return FlameData.CompareAffinesFromC(this,obj,num2,(null));}
     return 1;}
    if(obj!=null) {
     return -1;}
@@ -555,7 +555,7 @@ public static partial class FlameData {
       num2=LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, left, right);}
      if(num2<0) {
       return num2;}
-     return FlameData.no(comp,this,other,num2,(null));}
+     return FlameData.CompareAffinesFromCWithComparer(comp,this,other,num2,(null));}
     return 1;}
    if((Affine)obj!=null) {
     return -1;}
@@ -577,7 +577,7 @@ public static partial class FlameData {
      if(this.coefficientAValue==other.coefficientAValue) {
       if(this.coefficientBValue==other.coefficientBValue) {
        if(this.coefficientCValue==other.coefficientCValue) {
-        return FlameData.nq(this,other,(null));}
+        return FlameData.EqualAffinesFromD(this,other,(null));}
        return false;}
       return false;}
      return false;}
@@ -585,7 +585,7 @@ public static partial class FlameData {
    return (obj == null);}
   public bool Equals(Affine obj) {
    bool result;if(this!=null) {if(obj!=null)
-    {result=FlameData.nt(this,obj,(null));}
+    {result=FlameData.EqualAffines(this,obj,(null));}
     else
     {
      result=false;}}
@@ -688,7 +688,7 @@ public static partial class FlameData {
       return num3;}
      if(num3>0) {
       return num3;}
-     return FlameData.nu(this,obj,(null));}
+     return FlameData.CompareXformsFromColor(this,obj,(null));}
     return 1;}
    if(obj!=null) {
     return -1;}
@@ -721,7 +721,7 @@ public static partial class FlameData {
       return num3;}
      if(num3>0) {
       return num3;}
-     return FlameData.nv(comp,this,other,(null));}
+     return FlameData.CompareXformsFromColorWithComparer(comp,this,other,(null));}
     return 1;}
    if((Xform)obj!=null) {
     return -1;}
@@ -1049,7 +1049,7 @@ public static partial class FlameData {
       num3=LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comparer, weight, otherWeight);}
      if(num3<0) {
       return num3;}
-     return FlameData.nw(this,obj,num3,(null));}
+     return FlameData.CompareLinksFromOpacity(this,obj,num3,(null));}
     return 1;}
    if(obj!=null) {
     return -1;}
@@ -1090,7 +1090,7 @@ public static partial class FlameData {
       num3=LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(comp, weight, otherWeight);}
      if(num3<0) {
       return num3;}
-     return FlameData.nx(comp,this,other,num3,(null));}
+     return FlameData.CompareLinksFromOpacityWithComparer(comp,this,other,num3,(null));}
     return 1;}
    if((XformNodeLink)obj!=null) {
     return -1;}
@@ -1407,7 +1407,7 @@ public static partial class FlameData {
    int result;
    if(this!=null) {
     if(obj!=null) {
-     int num=FlameData.ny(this,obj,(null));
+     int num=FlameData.CompareGamuts(this,obj,(null));
      result=num;}
     else {
      result=1;}}
@@ -1425,7 +1425,7 @@ public static partial class FlameData {
    int result;
    if(this!=null) {
     if((Gamut)obj!=null) {
-     int num=FlameData.nz(comp,this,other,(null));
+     int num=FlameData.CompareGamutsWithComparer(comp,this,other,(null));
      result=num;}
     else {
      result=1;}}
