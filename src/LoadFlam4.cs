@@ -64,14 +64,14 @@ public static partial class LoadFlam4
     float distanceSquared = centerX * centerX + centerY * centerY;
     float distance = (float)Math.Sqrt(distanceSquared);
     float angle = (float)Math.Atan2(centerY, centerX);
-    return my(width / 2f, rotation, 0.0f, height / 2f, rotation + skew, 0.0f, 1f, 0.0f, (float)Math.PI / 2f, distance, angle, 0.0f);
+    return AffineFromPolarAxes(width / 2f, rotation, 0.0f, height / 2f, rotation + skew, 0.0f, 1f, 0.0f, (float)Math.PI / 2f, distance, angle, 0.0f);
   }
 
   internal static FlameData.Affine ParseAffineLookAt(XmlNode affineXML, Unit unitVar) {
     float[] position = Array.ConvertAll(Helper.op_AtBangGreater(affineXML, "position").Split(' '), value => float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture));
     float[] lookat = Array.ConvertAll(Helper.op_AtBangGreater(affineXML, "lookat").Split(' '), value => float.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture));
     float[] direction = ArrayModule.Map2<float, float, float>(new LoadFlam4.DifferenceFunction(), position, lookat);
-    Tuple<float, float> angles = nb(direction[0], direction[1], direction[2]);
+    Tuple<float, float> angles = AnglesOfDirection(direction[0], direction[1], direction[2]);
     float theta = angles.Item1;
     float phi = angles.Item2;
     float.Parse(Helper.op_AtBangGreater(affineXML, "roll"), NumberStyles.Float, CultureInfo.InvariantCulture);
@@ -83,7 +83,7 @@ public static partial class LoadFlam4
     float azimuth = (float)Math.Atan2(position[1], position[0]);
     float horizontalDistance = (float)Math.Sqrt(position[0] * position[0] + position[1] * position[1]);
     float elevation = (float)Math.Atan2(position[2], horizontalDistance);
-    return my(1f, theta - (float) Math.PI / 2f, 0.0f, 1f, theta, phi + (float) Math.PI / 2f, 1f, theta, phi, distance, azimuth, elevation);
+    return AffineFromPolarAxes(1f, theta - (float) Math.PI / 2f, 0.0f, 1f, theta, phi + (float) Math.PI / 2f, 1f, theta, phi, distance, azimuth, elevation);
   }
 
   public static FlameData.Affine ReadAffineParams(XmlNode affineXML) {
@@ -94,7 +94,7 @@ public static partial class LoadFlam4
       float cr = float.Parse(Helper.op_AtQmarkGreater(affineXML, "cr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture);
       float ctheta = float.Parse(Helper.op_AtQmarkGreater(affineXML, "ctheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0);
       float cphi = float.Parse(Helper.op_AtQmarkGreater(affineXML, "cphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0);
-      return my(float.Parse(Helper.op_AtQmarkGreater(affineXML, "xr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "xtheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "xphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "yr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "ytheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "yphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "zr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "ztheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "zphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), cr, ctheta, cphi);
+      return AffineFromPolarAxes(float.Parse(Helper.op_AtQmarkGreater(affineXML, "xr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "xtheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "xphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "yr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "ytheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "yphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "zr", "0"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtQmarkGreater(affineXML, "ztheta", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), float.Parse(Helper.op_AtQmarkGreater(affineXML, "zphi", "0"), NumberStyles.Float, CultureInfo.InvariantCulture) * (float) (Math.PI / 180.0), cr, ctheta, cphi);
     }
     if (string.Equals(name, "center") || string.Equals(name, "size") || (string.Equals(name, "rotation") || string.Equals(name, "skew")))
       return LoadFlam4.ParseAffineCenterSize(affineXML, null);
@@ -191,8 +191,8 @@ public static partial class LoadFlam4
     return new FlameData.Palette(ListModule.Reverse<Tuple<float, float, float, float>>(LoadFlam4.CollectPaletteColors(rawPalette, FSharpList<Tuple<float, float, float, float>>.Empty)));
   }
 
-  public static FlameData.Gamut loadGamut(XmlNode paletteNode) {
-    return new FlameData.Gamut(float.Parse(Helper.op_AtBangGreater(paletteNode, "brightness"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtBangGreater(paletteNode, "gamma"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtBangGreater(paletteNode, "vibrancy"), NumberStyles.Float, CultureInfo.InvariantCulture));
+  public static FlameData.Gamut loadGamut(XmlNode gamutNode) {
+    return new FlameData.Gamut(float.Parse(Helper.op_AtBangGreater(gamutNode, "brightness"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtBangGreater(gamutNode, "gamma"), NumberStyles.Float, CultureInfo.InvariantCulture), float.Parse(Helper.op_AtBangGreater(gamutNode, "vibrancy"), NumberStyles.Float, CultureInfo.InvariantCulture));
   }
 
   public static FlameData.Viewport loadViewport(XmlNode viewportNode) {

@@ -22,12 +22,12 @@ public static partial class LoadFlam4
   }
 
   // The affine whose columns (a,e,i), (b,f,j), (c,g,k), (d,h,l) are the x, y, z axes and the centre.
-  internal static FlameData.Affine my(float xr, float xtheta, float xphi, float yr, float ytheta, float yphi, float zr, float ztheta, float zphi, float cr, float ctheta, float cphi) {
+  internal static FlameData.Affine AffineFromPolarAxes(float xr, float xtheta, float xphi, float yr, float ytheta, float yphi, float zr, float ztheta, float zphi, float cr, float ctheta, float cphi) {
     return new FlameData.Affine(PolarX(xr, xtheta, xphi), PolarX(yr, ytheta, yphi), PolarX(zr, ztheta, zphi), PolarX(cr, ctheta, cphi), PolarY(xr, xtheta, xphi), PolarY(yr, ytheta, yphi), PolarY(zr, ztheta, zphi), PolarY(cr, ctheta, cphi), PolarZ(xr, xtheta, xphi), PolarZ(yr, ytheta, yphi), PolarZ(zr, ztheta, zphi), PolarZ(cr, ctheta, cphi));
   }
 
   // (theta, phi) of the direction (x, y, z)
-  internal static Tuple<float, float> nb(float x, float y, float z) {
+  internal static Tuple<float, float> AnglesOfDirection(float x, float y, float z) {
     return new Tuple<float, float>((float)Math.Atan2((double)y, (double)x), (float)Math.Atan2((double)z, Math.Sqrt((double)(x * x + y * y))));
   }
 
