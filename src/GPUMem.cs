@@ -325,7 +325,7 @@ public static partial class GPUMem
                 else if (0 < result)
                     return result;
                 else
-                    return Comparison(this, obj, null);
+                    return CompareRequestsFromHeight(this, obj, null);
             }
         }
         public int CompareTo(object obj)
@@ -347,7 +347,7 @@ public static partial class GPUMem
                 else if (0 < result)
                     return result;
                 else
-                    return Comparison_(this, other, null);
+                    return CompareRequestsFromHeight(this, other, null);
             }
         }
         public int GetHashCode(IEqualityComparer comp)

@@ -8,7 +8,8 @@ using Microsoft.FSharp.Core;
 
 public static partial class GPUMem
 {
-    internal static int Comparison(BufferRequest @this, BufferRequest obj, Unit unitVar)
+    // BufferRequest's comparison after Width (the fields are longs: < and > agree with the generic comparer)
+    internal static int CompareRequestsFromHeight(BufferRequest @this, BufferRequest obj, Unit unitVar)
     {
         int result = LanguagePrimitives.GenericComparer.Compare(@this.RequestHeight, obj.RequestHeight);
         if (result < 0)
@@ -26,11 +27,6 @@ public static partial class GPUMem
         else if (0 < result)
             return result;
         return LanguagePrimitives.GenericComparer.Compare(@this.RequestTotalRadius, obj.RequestTotalRadius);
-    }
-    // the same order as Comparison: the fields are longs, so < and > agree with the generic comparer
-    internal static int Comparison_(BufferRequest @this, BufferRequest other, Unit unitVar)
-    {
-        return Comparison(@this, other, unitVar);
     }
     internal partial class PageMemoryInitializer
     {
