@@ -626,9 +626,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
     }
   
     [Serializable]
-    internal class CpuDeviceFilter : FSharpFunc<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>, bool>
+    internal class GpuDeviceFilter : FSharpFunc<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>, bool>
     {
-        internal CpuDeviceFilter()
+        internal GpuDeviceFilter()
         {
         }
         public override bool Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
@@ -640,9 +640,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         }
     }
     [Serializable]
-    internal class GpuDeviceFilter : FSharpFunc<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>, bool>
+    internal class CpuDeviceFilter : FSharpFunc<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>, bool>
     {
-        internal GpuDeviceFilter()
+        internal CpuDeviceFilter()
         {
         }
         public override bool Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
