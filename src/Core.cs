@@ -16,12 +16,12 @@ public static partial class Core
 {
     public static long[] renderBatchLocalSize
     {
-        get { return App.BitMasks.BitMaskTables.LowMasks; }
+        get { return App.BitMasks.BitMaskTables.RenderBatchLocalSize; }
     }
 
     public static long[] renderBatchGlobalSize
     {
-        get { return App.BitMasks.BitMaskTables.HighMasks; }
+        get { return App.BitMasks.BitMaskTables.RenderBatchGlobalSize; }
     }
 
     internal static void BuildDeviceKernels(Flam4BackEnd backEnd, FlameParameter flame, bool verbose, string defines, int numPages, int n)

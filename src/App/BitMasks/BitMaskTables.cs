@@ -6,15 +6,15 @@ namespace App.BitMasks
     internal static class BitMaskTables
     {
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-        internal static readonly long[] LowMasks;
+        internal static readonly long[] RenderBatchLocalSize;
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
-        internal static readonly long[] HighMasks;
+        internal static readonly long[] RenderBatchGlobalSize;
         [DebuggerBrowsableAttribute(DebuggerBrowsableState.Never)]
         internal static int Reserved;
         static BitMaskTables()
         {
-            BitMaskTables.LowMasks = new long[] { 64L, 1L };
-            BitMaskTables.HighMasks = new long[] { 2048L, 32L };
+            BitMaskTables.RenderBatchLocalSize = new long[] { 64L, 1L };
+            BitMaskTables.RenderBatchGlobalSize = new long[] { 2048L, 32L };
         }
     }
 }
