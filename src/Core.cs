@@ -370,12 +370,12 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
              */
             #endregion
             FSharpList<PageDescription> list = bufferManager.getSinglePage(new BufferData(true, true, new ReplaceBufferPagesFunc(bufferManager)), 1, 0, true).Item1;
-            FSharpRef<FSharpList<PageDescription>> piund = new FSharpRef<FSharpList<PageDescription>>(list);
+            FSharpRef<FSharpList<PageDescription>> pages = new FSharpRef<FSharpList<PageDescription>>(list);
 
             while (true)
             {
 
-                int length = piund.contents.Length;
+                int length = pages.contents.Length;
                 if (length == 0)
                     break;
 
@@ -385,31 +385,31 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                 kernel.SetValueArgument<int>(1, (int)this.xdimension);
                 kernel.SetValueArgument<int>(2, (int)this.ydimension);
                 kernel.SetValueArgument<int>(3, (int)this.bufferManager._pageSize);
-                FlameData.Affine part = flame.viewportValue.minimumCoverageValue;
-                float area = (float)Math.Sqrt((double)((part.coefficientAValue * part.coefficientAValue + part.coefficientBValue * part.coefficientBValue + part.coefficientCValue * part.coefficientCValue)));
-                float l = (float)Math.Sqrt((double)((part.coefficientEValue * part.coefficientEValue + part.coefficientFValue * part.coefficientFValue + part.coefficientGValue * part.coefficientGValue)));
-                kernel.SetValueArgument<float>(4, area * 2f);
-                kernel.SetValueArgument<float>(5, l * 2f);
+                FlameData.Affine coverage = flame.viewportValue.minimumCoverageValue;
+                float width = (float)Math.Sqrt(coverage.coefficientAValue * coverage.coefficientAValue + coverage.coefficientBValue * coverage.coefficientBValue + coverage.coefficientCValue * coverage.coefficientCValue);
+                float height = (float)Math.Sqrt(coverage.coefficientEValue * coverage.coefficientEValue + coverage.coefficientFValue * coverage.coefficientFValue + coverage.coefficientGValue * coverage.coefficientGValue);
+                kernel.SetValueArgument<float>(4, width * 2f);
+                kernel.SetValueArgument<float>(5, height * 2f);
                 kernel.SetValueArgument<float>(6, flame.gamutValue.brightnessValue);
                 kernel.SetValueArgument<float>(7, flame.gamutValue.gammaValue);
                 kernel.SetValueArgument<float>(8, flame.gamutValue.vibrancyValue);
                 kernel.SetValueArgument<float>(9, numIters);
-                long[] numArray2 = new long[]
+                long[] localSize = new long[]
     {
         32L,
         4L
     };
-                long[] numArray1 = new long[]
+                long[] globalSize = new long[]
     {
         2048L,
         2048L
     };
-                FSharpFunc<int, FSharpFunc<long, Unit>> clo1 = PrintfModule.PrintFormatLineToTextWriter(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<long, Unit>>, TextWriter, Unit, Unit, Tuple<int, long>>("Post processing page %i of %i"));
-                FSharpFunc<int, long>.InvokeFast<Unit>(new PostProcessPageFunc(clo1), piund.contents[0].AbsolutePage + 1, bufferManager.slices);
-                clDevices[0].Queue.Execute(kernel, (long[])null, numArray1, numArray2, (ICollection<ComputeEvent>)null);
+                FSharpFunc<int, FSharpFunc<long, Unit>> printPage = PrintfModule.PrintFormatLineToTextWriter(Console.Out, new PrintfFormat<FSharpFunc<int, FSharpFunc<long, Unit>>, TextWriter, Unit, Unit, Tuple<int, long>>("Post processing page %i of %i"));
+                FSharpFunc<int, long>.InvokeFast<Unit>(new PostProcessPageFunc(printPage), pages.contents[0].AbsolutePage + 1, bufferManager.slices);
+                clDevices[0].Queue.Execute(kernel, null, globalSize, localSize, null);
                 clDevices[0].Queue.Finish();
                 kernel.Dispose();
-                piund.contents = bufferManager.getSinglePage(new BufferData(
+                pages.contents = bufferManager.getSinglePage(new BufferData(
                     true, true,
                     new ReplaceBufferPagesFuncB(bufferManager)), 
                     1, 0, true).Item1;
@@ -431,8 +431,8 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         #endregion
         public FSharpFunc<string, Unit> writePng(Stream fileName)
         {
-            PrintfFormat<FSharpFunc<Stream, Unit>, TextWriter, Unit, Unit, Stream> clo1 = new PrintfFormat<FSharpFunc<Stream, Unit>, TextWriter, Unit, Unit, Stream>("%A");
-            PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<Stream, Unit>>(Console.Out, clo1).Invoke(fileName);
+            PrintfFormat<FSharpFunc<Stream, Unit>, TextWriter, Unit, Unit, Stream> format = new PrintfFormat<FSharpFunc<Stream, Unit>, TextWriter, Unit, Unit, Stream>("%A");
+            PrintfModule.PrintFormatLineToTextWriter<FSharpFunc<Stream, Unit>>(Console.Out, format).Invoke(fileName);
             float[][] output = this.bufferManager.outputBuffers();
             long xdim = this.xdimension;
             long ydim = this.ydimension;
