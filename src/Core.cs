@@ -26,7 +26,6 @@ public static partial class Core
 
     internal static void BuildDeviceKernels(Flam4BackEnd backEnd, FlameParameter flame, bool verbose, string defines, int numPages, int n)
     {
-        bool flag = true;
         CLDevice device = backEnd.devices[n];
         string kernelSource = GenerateKernel.generateIterateKernel<int>(flame, device.Device, numPages);
         string warpSize;
@@ -48,7 +47,7 @@ public static partial class Core
             binaries.Add(device.Service.Value.Compile(source));
             backEnd.clRenderBatchProgram[n] = new ComputeProgram(device.Context, binaries, deviceList);
             backEnd.clRenderBatchProgram[n].Build(null, null, null, new IntPtr(0));
-            if (verbose == flag)
+            if (verbose)
             {
                 Helper.safePrintfn(source); //print outs generated kenal.
             }
@@ -215,7 +214,6 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         [CompilationArgumentCounts(new[] { 1, 1, 1, 1 })]
         public void createKernal(FlameParameter flame, bool verbose, long xdim, long ydim)
         {
-            bool flag = true;
             this.xdimension = xdim; this.ydimension = ydim;
             clRenderBatchProgram = ArrayModule.Create<ComputeProgram>(clDevices.Length, null);
             clClearBufferProgram = ArrayModule.Create<ComputeProgram>(clDevices.Length, null);
@@ -226,7 +224,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.bufferManager = new BufferManager(new BufferRequest(xdim, ydim, (long)4, 0L, 0L), clDevices, clClearBufferProgram);
             this.bufferPageRedirectionList = ListModule.Map<CLDevice, ComputeBuffer<int>>(new PageRedirectionBufferFactory(this), clDevices);
             int pageSize = (int)this.bufferManager.slices;
-            if (Environment.isMono == flag)
+            if (Environment.isMono)
             {
                 for (int index = 0, endz = clDevices.Length - 1; index <= endz; index++)
                 {
@@ -244,7 +242,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                     {
                         this.clRenderBatchProgram[index] = new ComputeProgram(this.clDevices[index].Context, source);
                         this.clRenderBatchProgram[index].Build(compdev, "-cl-strict-aliasing -cl-single-precision-constant -cl-denorms-are-zero -cl-mad-enable -cl-no-signed-zeros -cl-fast-relaxed-math", (ComputeProgramBuildNotifier)null, new IntPtr(0));
-                        if (verbose == flag)
+                        if (verbose)
                         {
                             Helper.safePrintfn(source); //print outs generated kenal.
                         }
@@ -661,7 +659,6 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         }
         public override IEnumerable<CLDevice> Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
         {
-            bool flag = true;
             ComputePlatform item = tupledArg.Item1;
             ComputeDevice item2 = tupledArg.Item2;
             ComputeContextPropertyList item3 = tupledArg.Item3;
@@ -675,7 +672,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             ComputeCommandQueue commands = new ComputeCommandQueue(context, item2, ComputeCommandQueueFlags.None);
             int eventCount = num;
             ComputeEvent[] synchEvents = ArrayModule.Create<ComputeEvent>(num, null);
-            FSharpOption<CompilerService> options = ((Environment.isMono == flag) ? null : FSharpOption<CompilerService>.Some(new CompilerService(item2.Name)));
+            FSharpOption<CompilerService> options = (Environment.isMono ? null : FSharpOption<CompilerService>.Some(new CompilerService(item2.Name)));
             return SeqModule.Singleton<CLDevice>(new CLDevice(device, context2, commands, eventCount, synchEvents, options, item));
         }
     }
@@ -1441,7 +1438,6 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
 
         public override int GenerateNext(ref IEnumerable<ComputeMemory> next)
         {
-            const bool flag = true;
             if (this.pc != 4)
             {
                 bool resume = this.pc != 2;
@@ -1459,7 +1455,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
                     this.device = this.@enum.Current;
                     this.pc = 3;
 
-                    if (this.device.Device.ImageSupport == flag)
+                    if (this.device.Device.ImageSupport)
                         this.current = new ComputeImage2D(this.device.Context, ComputeMemoryFlags.ReadOnly, new ComputeImageFormat(ComputeImageChannelOrder.Rgba, ComputeImageChannelType.Float), this.flame.paletteValue.dataValue.Length, 1, 0L, IntPtr.Zero);
                     else
                         this.current = new ComputeBuffer<float>(this.device.Context, ComputeMemoryFlags.ReadOnly, (long)(this.flame.paletteValue.dataValue.Length * 4));
