@@ -1134,13 +1134,12 @@ public static partial class GenerateKernel  {
   }
   internal static string BuildTreeKernelCode(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, bool initial, DecisionTree decisionTree, string code, int tabStop, float weight)
   {
-    bool flag = true;
     string result;
     if (decisionTree is DecisionTree.Leaf)
     {
       XformNodeLink link = ((DecisionTree.Leaf)decisionTree).item;
       string template;
-      if (initial == flag)
+      if (initial)
       {
         template = "case @nodeIndex@:\r\n    {\r\n        oldPoint = loadPoint(@nodeIndex@,randStates,pointOffset,pointStage,pointPool);\r\n        @continue@\r\n    }break;\r\n    @branch@";
       }
@@ -1206,22 +1205,20 @@ public static partial class GenerateKernel  {
   /// </summary>
   public static string generateIterateKernel<a>(FlameParameter flame, ComputeDevice device, a numPages)
   {
-    bool useImages = true;
     Dictionary<string, XformNode> xformNodeRepo = flame.xformNodeRepoValue;
     Dictionary<string, Xform> xformRepo = flame.xformRepoValue;
     FSharpList<VariationDef> variationRepo = flame.varRepoValue;
-    string paletteValue;
-    if (device.ImageSupport == useImages)
+    string readPaletteFunc;
+    if (device.ImageSupport)
     {
-      paletteValue = "read_imagef(palette, paletteSampler, (float2)(point.w,0.0f))";
+      readPaletteFunc = "read_imagef(palette, paletteSampler, (float2)(point.w,0.0f))";
     }
     else
     {
-      paletteValue = "read_image(palette,palLength,point.w)";
+      readPaletteFunc = "read_image(palette,palLength,point.w)";
     }
-    string readPaletteFunc = paletteValue;
     string paletteSampler;
-    if (device.ImageSupport == useImages)
+    if (device.ImageSupport)
     {
       paletteSampler = "const sampler_t paletteSampler = CLK_NORMALIZED_COORDS_TRUE | CLK_ADDRESS_REPEAT | CLK_FILTER_LINEAR;";
     }
@@ -1229,17 +1226,15 @@ public static partial class GenerateKernel  {
     {
       paletteSampler = "float4 read_image(global float * image, int length, float index)\r\n{\r\n    float clampedIndex = index - floor(index);\r\n    float scaledIndex = clampedIndex*(float)length;\r\n    int iLow = floor(scaledIndex);\r\n    int iHigh = ceil(scaledIndex);\r\n    float iFract = scaledIndex - floor(scaledIndex);\r\n    float4 c0 = ((global float4 *) image)[iLow];\r\n    float4 c1 = ((global float4 *) image)[iHigh];\r\n    return iFract*c1+(1.0f-iFract)*c0;\r\n}";
     }
-    string paletteSampler2 = paletteSampler;
-    string paletteValue2;
-    if (device.ImageSupport == useImages)
+    string paletteArg;
+    if (device.ImageSupport)
     {
-      paletteValue2 = "read_only image2d_t palette";
+      paletteArg = "read_only image2d_t palette";
     }
     else
     {
-      paletteValue2 = "global float* palette";
+      paletteArg = "global float* palette";
     }
-    string paletteArg = paletteValue2;
     Regex labelRX = new Regex("@label@");
     Regex weightRX = new Regex("@weight@");
     Regex branchRX = new Regex("@branch@");
@@ -1307,7 +1302,7 @@ public static partial class GenerateKernel  {
     code = pragmasRX.Replace(code, "#pragma OPENCL EXTENSION cl_khr_fp64 : disable");
     code = rasterizePointRX.Replace(code, rasterizePointCode);
     code = readPaletteRX.Replace(code, readPaletteFunc);
-    code = paletteSamplerRX.Replace(code, paletteSampler2);
+    code = paletteSamplerRX.Replace(code, paletteSampler);
     code = paletteRX.Replace(code, paletteArg);
     return GenerateKernel.CreateBranchReplacer(branchRX, branchCode).Invoke(code);
   }
