@@ -230,15 +230,15 @@ public static partial class Helper
 
         internal void Invoke()
         {
-            bool flag = false;
-            while (!flag)
+            bool done = false;
+            while (!done)
             {
                 TaskUnion item1 = null;
                 Tuple<bool, TaskUnion> tuple = new Tuple<bool, TaskUnion>(this.@this.taskPool.TryDequeue(out item1), item1);
                 if (tuple.Item1)
                 {
                     if (tuple.Item2 is TaskUnion._Done)
-                        flag = true;
+                        done = true;
                     else
                     {
                         TaskUnion.Task task = (TaskUnion.Task)tuple.Item2;
@@ -247,7 +247,7 @@ public static partial class Helper
                     }
                 }
                 else if (tuple.Item2 is TaskUnion._Done)
-                    flag = true;
+                    done = true;
                 else
                     Thread.Sleep(1);
             }
