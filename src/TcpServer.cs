@@ -60,10 +60,7 @@ public static class Flam4Server
         }
         public override bool Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
-            var finished = this.finished.contents;
-            bool b = true;
-            bool a = finished;
-            return a != b;            
+            return !this.finished.contents;
         }
     }
 
@@ -73,7 +70,7 @@ public static class Flam4Server
         internal CompleteContinuation()
         {                        
         }
-        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg9)
+        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
             return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
         }
@@ -85,7 +82,7 @@ public static class Flam4Server
         internal RenderedContinuation()
         {                        
         }
-        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg10)
+        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
             return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
         }
@@ -94,7 +91,7 @@ public static class Flam4Server
     [Serializable]
     internal class CommandDispatcher : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
     {
-        public Flam4Server.Flam4Connection connection2;
+        public Flam4Server.Flam4Connection connection;
 
         public Microsoft.FSharp.Core.FSharpRef<bool> finished;
 
@@ -102,45 +99,45 @@ public static class Flam4Server
 
         internal CommandDispatcher(Flam4Server.Flam4Connection connection, Microsoft.FSharp.Core.FSharpRef<bool> finished, System.IO.MemoryStream stream)
         {
-            this.connection2 = connection;
+            this.connection = connection;
             this.finished = finished;
             this.stream = stream;            
         }
-        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit _arg11)
+        public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
             stream.Position = 0;
             var command = ProtoBuf.Serializer.Deserialize<TcpCommands.Command>(stream);
-            var item = command.command;
+            var request = command.command;
 
             switch (command.command.Tag)
             {
                 case 0:
-                    var endmsg1 = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Ending...");
-                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, endmsg1);
+                    var endMsg = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Ending...");
+                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, endMsg);
                     this.finished.contents = true;
                     return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 
                 case 1:
-                    var cmd2 = (TcpCommands.command.Convert)item;
-                    Stream item4 = cmd2.item;
+                    var convert = (TcpCommands.command.Convert)request;
+                    Stream flam3 = convert.item;
                     Stream outstream = new MemoryStream();
                     var convMsg = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Converting...");
                     Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, convMsg);
-                    ConvertFlam3.convertFlam3ToFlam4(item4, outstream);
-                    return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.SendStreamAsync(this.connection2.client, outstream), new Flam4Server.CompleteContinuation());
+                    ConvertFlam3.convertFlam3ToFlam4(flam3, outstream);
+                    return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.SendStreamAsync(this.connection.client, outstream), new Flam4Server.CompleteContinuation());
                 case 2:
-                    var cmd3 = (TcpCommands.command.Render)item;
-                    var quality3 = cmd3.item4;
-                    var size3 = cmd3.item3;
-                    var supersample3 = cmd3.item2;
-                    var item3 = cmd3.item1;
-                    var palettePath = cmd3.item5;
-                    var renderMsg3 = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Rendering...");
-                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, renderMsg3);
+                    var render = (TcpCommands.command.Render)request;
+                    var ydim = render.item4;
+                    var xdim = render.item3;
+                    var quality = render.item2;
+                    var flam4 = render.item1;
+                    var format = render.item5;
+                    var renderMsg = new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.Unit, System.IO.TextWriter, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>("Rendering...");
+                    Microsoft.FSharp.Core.PrintfModule.PrintFormatLineToTextWriter<Microsoft.FSharp.Core.Unit>(Console.Out, renderMsg);
                     outstream = new MemoryStream();
-                    var param3 = LoadFlam4.OpenFlam4(item3);
-                    Render.traceFlam4(size3, quality3, supersample3, outstream, palettePath, false, param3);
-                    return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.SendStreamAsync(this.connection2.client, outstream), new Flam4Server.RenderedContinuation());                
+                    var flame = LoadFlam4.OpenFlam4(flam4);
+                    Render.traceFlam4(xdim, ydim, quality, outstream, format, false, flame);
+                    return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.SendStreamAsync(this.connection.client, outstream), new Flam4Server.RenderedContinuation());                
 
                 default:
                     return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
@@ -151,36 +148,36 @@ public static class Flam4Server
     [Serializable]
     internal class ReceiveCommandStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
     {
-        public Flam4Server.Flam4Connection connection3;
+        public Flam4Server.Flam4Connection connection;
 
         public Microsoft.FSharp.Core.FSharpRef<bool> finished;
 
         internal ReceiveCommandStep(Flam4Server.Flam4Connection connection, Microsoft.FSharp.Core.FSharpRef<bool> finished)
         {
-            this.connection3 = connection;
+            this.connection = connection;
             this.finished = finished;            
         }
         public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
             var stream = new MemoryStream();
-            return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.ReceiveStreamAsync(this.connection3.client, stream), new Flam4Server.CommandDispatcher(this.connection3, this.finished, stream));
+            return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit>(AsyncSockets.ReceiveStreamAsync(this.connection.client, stream), new Flam4Server.CommandDispatcher(this.connection, this.finished, stream));
         }
     }
     
     [Serializable]
     internal class ConnectionLoop : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
     {
-        public Flam4Server.Flam4Connection connection4;
+        public Flam4Server.Flam4Connection connection;
 
         internal ConnectionLoop(Flam4Server.Flam4Connection connection)
         {
-            this.connection4 = connection;
+            this.connection = connection;
         }
         public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(Microsoft.FSharp.Core.Unit unitVar)
         {
             var finished = new Microsoft.FSharp.Core.FSharpRef<bool>(false);
             return Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.While(new Flam4Server.NotFinishedGuard(finished),
-                Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new Flam4Server.ReceiveCommandStep(this.connection4, finished))
+                Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new Flam4Server.ReceiveCommandStep(this.connection, finished))
                 );
         }
     }
@@ -210,7 +207,7 @@ public static class Flam4Server
             this.listener.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, 0);
             this.listener.Bind(new IPEndPoint(IPAddress.Any, 4530));
             this.listener.Listen(10);
-            IAsyncResult res = this.listener.BeginAccept((AsyncCallback)(new Flam4Server.AcceptCallbackWithRef(selfRef)).Invoke, (object)null);
+            this.listener.BeginAccept(new Flam4Server.AcceptCallbackWithRef(selfRef).Invoke, null);
             this.isRunning = true;
         }
 
@@ -234,7 +231,7 @@ public static class Flam4Server
                 var value = clientNo.contents + 1;
                 clientNo.contents = value;
             }
-            IAsyncResult res = this.listener.BeginAccept((AsyncCallback)(new Flam4Server.AcceptCallback(this)).Invoke, (object)null);
+            this.listener.BeginAccept(new Flam4Server.AcceptCallback(this).Invoke, null);
             var client = this.listener.EndAccept(ar);
             var connection = new Flam4Server.Flam4Connection(client, "client " + this.clientNo.ToString(), this);
             lock (this.clients)
@@ -317,12 +314,11 @@ public static class Flam4Server
                 {
                     Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
                 }
-                IAsyncResult res = socket.BeginReceive(buffer, i, SocketPolicyConnection.policyRequestString.Length, SocketFlags.None, (AsyncCallback)(new Flam4Server.ReceiveCallbackWithRef(selfRef)).Invoke, (object)null);
+                socket.BeginReceive(buffer, i, SocketPolicyConnection.policyRequestString.Length, SocketFlags.None, new Flam4Server.ReceiveCallbackWithRef(selfRef).Invoke, null);
             }
             catch (System.Exception ex)
             {
                 object s = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : (object)ex;
-                System.Exception exception = (System.Exception)s;
                 System.Net.Sockets.SocketException se = s as System.Net.Sockets.SocketException;
                 if (se != null)
                 {
@@ -365,7 +361,7 @@ public static class Flam4Server
                     {
                         Microsoft.FSharp.Core.LanguagePrimitives.IntrinsicFunctions.FailStaticInit();
                     }
-                    IAsyncResult res2 = socket.BeginReceive(buffer, offset, SocketPolicyConnection.policyRequestString.Length - this.received.contents, SocketFlags.None, (AsyncCallback)(new Flam4Server.ReceiveCallback(this)).Invoke, (object)null);
+                    socket.BeginReceive(buffer, offset, SocketPolicyConnection.policyRequestString.Length - this.received.contents, SocketFlags.None, new Flam4Server.ReceiveCallback(this).Invoke, null);
                 }
                 else
                 {
@@ -383,7 +379,7 @@ public static class Flam4Server
                     }
                     else
                     {
-                        IAsyncResult res2 = this.connection.Client.BeginSend(this.policyBytes, 0, this.policyBytes.Length, SocketFlags.None, (AsyncCallback)(new Flam4Server.SendCallback(this)).Invoke, (object)null);
+                        this.connection.Client.BeginSend(this.policyBytes, 0, this.policyBytes.Length, SocketFlags.None, new Flam4Server.SendCallback(this).Invoke, null);
                     }
 
                 }
@@ -391,7 +387,6 @@ public static class Flam4Server
             catch (System.Exception ex)
             {
                 object s = ex is System.Runtime.CompilerServices.RuntimeWrappedException ? ((System.Runtime.CompilerServices.RuntimeWrappedException)ex).WrappedException : (object)ex;
-                System.Exception exception = (System.Exception)s;
                 System.Net.Sockets.SocketException se = s as System.Net.Sockets.SocketException;
                 if (se != null)
                 {
@@ -417,7 +412,6 @@ public static class Flam4Server
         static SocketPolicyConnection()
         {
             App.BitMasks.PolicyState.initialized = 0;
-            var init = App.BitMasks.PolicyState.initialized;
         }
     }
 
@@ -440,32 +434,32 @@ public static class Flam4Server
     [Serializable]
     internal sealed class ReceiveCallback
     {
-        public Flam4Server.SocketPolicyConnection connection5;
+        public Flam4Server.SocketPolicyConnection connection;
 
         public ReceiveCallback(Flam4Server.SocketPolicyConnection connection)
         {
-            this.connection5 = connection;
+            this.connection = connection;
         }
 
         internal void Invoke(IAsyncResult ar)
         {
-            this.connection5.onReceive(ar);
+            this.connection.onReceive(ar);
         }
     }
 
     [Serializable]
     internal sealed class SendCallback
     {
-        public Flam4Server.SocketPolicyConnection connection6;
+        public Flam4Server.SocketPolicyConnection connection;
 
         public SendCallback(Flam4Server.SocketPolicyConnection connection)
         {
-            this.connection6 = connection;
+            this.connection = connection;
         }
 
         internal void Invoke(IAsyncResult ar)
         {
-            this.connection6.onSend(ar);
+            this.connection.onSend(ar);
         }
     }
 
@@ -480,13 +474,13 @@ public static class Flam4Server
 
         public SocketPolicyServer()
         {
-            Microsoft.FSharp.Core.FSharpRef<Flam4Server.SocketPolicyServer> res = new Microsoft.FSharp.Core.FSharpRef<Flam4Server.SocketPolicyServer>((Flam4Server.SocketPolicyServer)null);
-            res.contents = this;
+            Microsoft.FSharp.Core.FSharpRef<Flam4Server.SocketPolicyServer> selfRef = new Microsoft.FSharp.Core.FSharpRef<Flam4Server.SocketPolicyServer>((Flam4Server.SocketPolicyServer)null);
+            selfRef.contents = this;
             this.listener = new TcpListener(IPAddress.Any, 943);
             this.policy = Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<access-policy>\r\n    <cross-domain-access>\r\n        <policy>\r\n            <allow-from>\r\n                <domain uri=\"*\"/>\r\n            </allow-from>\r\n            <grant-to>\r\n                <socket-resource port=\"4530\" protocol=\"tcp\"/>\r\n            </grant-to>\r\n        </policy>\r\n    </cross-domain-access>\r\n</access-policy>");
             this.initCounter = 1;            
             this.listener.Start();
-            IAsyncResult result = this.listener.BeginAcceptTcpClient((AsyncCallback)(new Flam4Server.AcceptPolicyCallbackWithRef(res)).Invoke, (object)null);
+            this.listener.BeginAcceptTcpClient(new Flam4Server.AcceptPolicyCallbackWithRef(selfRef).Invoke, null);
         }
 
         public void OnConnection(IAsyncResult ar)
@@ -497,8 +491,8 @@ public static class Flam4Server
             }
 
             var client = this.listener.EndAcceptTcpClient(ar);
-            var SocketPolicyConnection = new Flam4Server.SocketPolicyConnection(client, this.policy);
-            IAsyncResult result = this.listener.BeginAcceptTcpClient((AsyncCallback)(new Flam4Server.AcceptPolicyCallback(this)).Invoke, (object)null);
+            new Flam4Server.SocketPolicyConnection(client, this.policy);
+            this.listener.BeginAcceptTcpClient(new Flam4Server.AcceptPolicyCallback(this).Invoke, null);
         }
 
         public void get_Close()
