@@ -28,34 +28,34 @@ public static partial class TcpCommands
       num = 0;
       break;
     case 1:
-      TcpCommands.command.Convert discriminatedUnion = (TcpCommands.command.Convert)@this;
+      TcpCommands.command.Convert convert = (TcpCommands.command.Convert)@this;
       num = 1;
-      num = ((int) LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, discriminatedUnion.item) + (num << 6)) + ((int) num >> 2) + -1640531527;
+      num = (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, convert.item) + (num << 6)) + (num >> 2) + -1640531527;
       break;
     case 2:
-      TcpCommands.command.Render discriminatedUnion1 = (TcpCommands.command.Render) @this;
+      TcpCommands.command.Render render = (TcpCommands.command.Render) @this;
       num = 2;
-      num = -1640531527 + ((discriminatedUnion1.item5 != null ? discriminatedUnion1.item5.GetHashCode() : 0) + (num << 6)) + ((int) num >> 2);
-      num = ((int)discriminatedUnion1.item4 + (num << 6)) + ((int) num >> 2) + -1640531527;
-      num = ((int)discriminatedUnion1.item3 + (num << 6)) + ((int) num >> 2) + -1640531527;
-      num = ((int) LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, discriminatedUnion1.item2) + (num << 6)) + ((int) num >> 2) + -1640531527;
-      num = ((int) LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, discriminatedUnion1.item1) + (num << 6)) + ((int) num >> 2) + -1640531527;
+      num = -1640531527 + ((render.item5 != null ? render.item5.GetHashCode() : 0) + (num << 6)) + (num >> 2);
+      num = (render.item4 + (num << 6)) + (num >> 2) + -1640531527;
+      num = (render.item3 + (num << 6)) + (num >> 2) + -1640531527;
+      num = (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, render.item2) + (num << 6)) + (num >> 2) + -1640531527;
+      num = (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, render.item1) + (num << 6)) + (num >> 2) + -1640531527;
       break;
     case 3:
-      TcpCommands.command.Open discriminatedUnion2 = (TcpCommands.command.Open)@this;
+      TcpCommands.command.Open open = (TcpCommands.command.Open)@this;
       num = 3;
-      num = ((int) LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, discriminatedUnion2.item) + (num << 6)) + ((int) num >> 2) + -1640531527;
+      num = (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Stream>(comp, open.item) + (num << 6)) + (num >> 2) + -1640531527;
       break;
     case 4:
-      TcpCommands.command.SetQuality discriminatedUnion3 = (TcpCommands.command.SetQuality)@this;
+      TcpCommands.command.SetQuality setQuality = (TcpCommands.command.SetQuality)@this;
       num = 4;
-      num = ((int) LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, discriminatedUnion3.item) + (num << 6)) + ((int) num >> 2) + -1640531527;
+      num = (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<float>(comp, setQuality.item) + (num << 6)) + (num >> 2) + -1640531527;
       break;
     default:
-      TcpCommands.command.SetResolution discriminatedUnion4 = (TcpCommands.command.SetResolution)@this;
+      TcpCommands.command.SetResolution setResolution = (TcpCommands.command.SetResolution)@this;
       num = 5;
-      num = ((int)discriminatedUnion4.item2 + (num << 6)) + ((int) num >> 2) + -1640531527;
-      num = ((int)discriminatedUnion4.item1 + (num << 6)) + ((int) num >> 2) + -1640531527;
+      num = (setResolution.item2 + (num << 6)) + (num >> 2) + -1640531527;
+      num = (setResolution.item1 + (num << 6)) + (num >> 2) + -1640531527;
       break;
   }
   
@@ -70,25 +70,25 @@ public static partial class TcpCommands
     case 0:
       return true;
     case 1:
-      TcpCommands.command.Convert discriminatedUnion = (TcpCommands.command.Convert) @this;
-      TcpCommands.command.Convert discriminatedUnion2 = (TcpCommands.command.Convert) that;
-      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, discriminatedUnion.item, discriminatedUnion2.item);
+      TcpCommands.command.Convert convert = (TcpCommands.command.Convert) @this;
+      TcpCommands.command.Convert thatConvert = (TcpCommands.command.Convert) that;
+      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, convert.item, thatConvert.item);
     case 2:
-      TcpCommands.command.Render discriminatedUnion3 = (TcpCommands.command.Render) @this;
-      TcpCommands.command.Render discriminatedUnion4 = (TcpCommands.command.Render) that;
-      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, discriminatedUnion3.item1, discriminatedUnion4.item1) ? (discriminatedUnion3.item2 == discriminatedUnion4.item2 ? (discriminatedUnion3.item3 == discriminatedUnion4.item3 ? (discriminatedUnion3.item4 == discriminatedUnion4.item4 ? string.Equals(discriminatedUnion3.item5, discriminatedUnion4.item5) : false) : false) : false) : false;
+      TcpCommands.command.Render render = (TcpCommands.command.Render) @this;
+      TcpCommands.command.Render thatRender = (TcpCommands.command.Render) that;
+      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, render.item1, thatRender.item1) ? (render.item2 == thatRender.item2 ? (render.item3 == thatRender.item3 ? (render.item4 == thatRender.item4 ? string.Equals(render.item5, thatRender.item5) : false) : false) : false) : false;
     case 3:
-      TcpCommands.command.Open discriminatedUnion5 = (TcpCommands.command.Open) @this;
-      TcpCommands.command.Open discriminatedUnion6 = (TcpCommands.command.Open) that;
-      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, discriminatedUnion5.item, discriminatedUnion6.item);
+      TcpCommands.command.Open open = (TcpCommands.command.Open) @this;
+      TcpCommands.command.Open thatOpen = (TcpCommands.command.Open) that;
+      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Stream>(comp, open.item, thatOpen.item);
     case 4:
-      TcpCommands.command.SetQuality discriminatedUnion7 = (TcpCommands.command.SetQuality) @this;
-      TcpCommands.command.SetQuality discriminatedUnion8 = (TcpCommands.command.SetQuality) that;
-      return discriminatedUnion7.item == discriminatedUnion8.item;
+      TcpCommands.command.SetQuality setQuality = (TcpCommands.command.SetQuality) @this;
+      TcpCommands.command.SetQuality thatSetQuality = (TcpCommands.command.SetQuality) that;
+      return setQuality.item == thatSetQuality.item;
     default:
-      TcpCommands.command.SetResolution discriminatedUnion9 = (TcpCommands.command.SetResolution) @this;
-      TcpCommands.command.SetResolution discriminatedUnion10 = (TcpCommands.command.SetResolution) that;
-      return discriminatedUnion9.item1 == discriminatedUnion10.item1 ? discriminatedUnion9.item2 == discriminatedUnion10.item2 : false;
+      TcpCommands.command.SetResolution setResolution = (TcpCommands.command.SetResolution) @this;
+      TcpCommands.command.SetResolution thatSetResolution = (TcpCommands.command.SetResolution) that;
+      return setResolution.item1 == thatSetResolution.item1 ? setResolution.item2 == thatSetResolution.item2 : false;
   }
 }
 
@@ -100,34 +100,34 @@ public static partial class TcpCommands
     case 0:
       return true;
     case 1:
-      TcpCommands.command.Convert discriminatedUnion = (TcpCommands.command.Convert) @this;
-      TcpCommands.command.Convert discriminatedUnion2 = (TcpCommands.command.Convert) obj;
-      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(discriminatedUnion.item, discriminatedUnion2.item);
+      TcpCommands.command.Convert convert = (TcpCommands.command.Convert) @this;
+      TcpCommands.command.Convert objConvert = (TcpCommands.command.Convert) obj;
+      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(convert.item, objConvert.item);
     case 2:
-      TcpCommands.command.Render discriminatedUnion3 = (TcpCommands.command.Render) @this;
-      TcpCommands.command.Render discriminatedUnion4 = (TcpCommands.command.Render) obj;
-      float num1 = discriminatedUnion3.item2;
-      float num2 = discriminatedUnion4.item2;
-      bool num3;
-      if (num1 != num1 ? num2 != num2 : false)
-        num3 = true;
+      TcpCommands.command.Render render = (TcpCommands.command.Render) @this;
+      TcpCommands.command.Render objRender = (TcpCommands.command.Render) obj;
+      float quality = render.item2;
+      float objQuality = objRender.item2;
+      bool sameQuality;
+      if (quality != quality ? objQuality != objQuality : false)
+        sameQuality = true;
       else
-        num3 = num1 == num2;
-      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(discriminatedUnion3.item1, discriminatedUnion4.item1) ? (num3 ? (discriminatedUnion3.item3 == discriminatedUnion4.item3 ? (discriminatedUnion3.item4 == discriminatedUnion4.item4 ? string.Equals(discriminatedUnion3.item5, discriminatedUnion4.item5) : false) : false) : false) : false;
+        sameQuality = quality == objQuality;
+      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(render.item1, objRender.item1) ? (sameQuality ? (render.item3 == objRender.item3 ? (render.item4 == objRender.item4 ? string.Equals(render.item5, objRender.item5) : false) : false) : false) : false;
     case 3:
-      TcpCommands.command.Open discriminatedUnion5 = (TcpCommands.command.Open) @this;
-      TcpCommands.command.Open discriminatedUnion6 = (TcpCommands.command.Open) obj;
-      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(discriminatedUnion5.item, discriminatedUnion6.item);
+      TcpCommands.command.Open open = (TcpCommands.command.Open) @this;
+      TcpCommands.command.Open objOpen = (TcpCommands.command.Open) obj;
+      return LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic<Stream>(open.item, objOpen.item);
     case 4:
-      TcpCommands.command.SetQuality discriminatedUnion7 = (TcpCommands.command.SetQuality) @this;
-      TcpCommands.command.SetQuality discriminatedUnion8 = (TcpCommands.command.SetQuality) obj;
-      float num4 = discriminatedUnion7.item;
-      float num5 = discriminatedUnion8.item;
-      return num4 != num4 && num5 != num5 ? true : num4 == num5;
+      TcpCommands.command.SetQuality setQuality = (TcpCommands.command.SetQuality) @this;
+      TcpCommands.command.SetQuality objSetQuality = (TcpCommands.command.SetQuality) obj;
+      float value = setQuality.item;
+      float objValue = objSetQuality.item;
+      return value != value && objValue != objValue ? true : value == objValue;
     default:
-      TcpCommands.command.SetResolution discriminatedUnion9 = (TcpCommands.command.SetResolution) @this;
-      TcpCommands.command.SetResolution discriminatedUnion10 = (TcpCommands.command.SetResolution) obj;
-      return discriminatedUnion9.item1 == discriminatedUnion10.item1 ? discriminatedUnion9.item2 == discriminatedUnion10.item2 : false;
+      TcpCommands.command.SetResolution setResolution = (TcpCommands.command.SetResolution) @this;
+      TcpCommands.command.SetResolution objSetResolution = (TcpCommands.command.SetResolution) obj;
+      return setResolution.item1 == objSetResolution.item1 ? setResolution.item2 == objSetResolution.item2 : false;
   }
 }
 
@@ -136,7 +136,7 @@ public static partial class TcpCommands
 {
   internal ZeroAsyncFunction () {}
   
-  public override  FSharpAsync<Unit> Invoke( int _arg8)
+  public override  FSharpAsync<Unit> Invoke( int sent)
 {
   return ExtraTopLevelOperators.DefaultAsyncBuilder.Zero();
 }
@@ -174,7 +174,7 @@ public static partial class TcpCommands
   [CompilationMapping(SourceConstructFlags.UnionCase, 5)]
   public static  TcpCommands.command NewSetResolution( int item1,  int item2)
 {
-  return (TcpCommands.command) new TcpCommands.command.SetResolution(item1, item2);
+  return new TcpCommands.command.SetResolution(item1, item2);
 }
   
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -190,7 +190,7 @@ public static partial class TcpCommands
   [CompilationMapping(SourceConstructFlags.UnionCase, 4)]
   public static  TcpCommands.command NewSetQuality( float item)
 {
-  return (TcpCommands.command) new TcpCommands.command.SetQuality(item);
+  return new TcpCommands.command.SetQuality(item);
 }
   
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -206,7 +206,7 @@ public static partial class TcpCommands
   [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
   public static  TcpCommands.command NewOpen( Stream item)
 {
-  return (TcpCommands.command) new TcpCommands.command.Open(item);
+  return new TcpCommands.command.Open(item);
 }
   
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -222,7 +222,7 @@ public static partial class TcpCommands
   [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
   public static  TcpCommands.command NewRender( Stream item1,  float item2,  int item3,  int item4,  string item5)
 {
-  return (TcpCommands.command) new TcpCommands.command.Render(item1, item2, item3, item4, item5);
+  return new TcpCommands.command.Render(item1, item2, item3, item4, item5);
 }
   
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -238,7 +238,7 @@ public static partial class TcpCommands
   [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
   public static  TcpCommands.command NewConvert( Stream item)
 {
-  return (TcpCommands.command) new TcpCommands.command.Convert(item);
+  return new TcpCommands.command.Convert(item);
 }
   
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -287,12 +287,12 @@ public static partial class TcpCommands
   internal 
   object __DebugDisplay()
 {
-  return (object) ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TcpCommands.command, string>>(new PrintfFormat<FSharpFunc<TcpCommands.command, string>, Unit, string, string, TcpCommands.command>("%+0.8A")).Invoke(this);
+  return ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<TcpCommands.command, string>>(new PrintfFormat<FSharpFunc<TcpCommands.command, string>, Unit, string, string, TcpCommands.command>("%+0.8A")).Invoke(this);
 }
   
   public  int GetHashCode( IEqualityComparer comp)
 {
-  return TcpCommands.HashWithComparer(comp, this, (Unit) (object) null);
+  return TcpCommands.HashWithComparer(comp, this, null);
 }
   public sealed override int GetHashCode()
 {
@@ -301,11 +301,11 @@ public static partial class TcpCommands
   public 
   bool Equals( object obj,  IEqualityComparer comp)
 {
-  TcpCommands.command discriminatedUnion = obj as TcpCommands.command;
-  if (discriminatedUnion == null || this._tag != discriminatedUnion._tag)
+  TcpCommands.command other = obj as TcpCommands.command;
+  if (other == null || this._tag != other._tag)
     return false;
   else
-    return TcpCommands.EqualsWithComparer(this, discriminatedUnion, comp, (Unit) (object) null);
+    return TcpCommands.EqualsWithComparer(this, other, comp, null);
   
 }
   public 
@@ -314,15 +314,15 @@ public static partial class TcpCommands
   if (obj == null || this._tag != obj._tag)
     return false;
   else
-    return TcpCommands.EqualsCommand(this, obj, (Unit) (object) null);
+    return TcpCommands.EqualsCommand(this, obj, null);
   
 }
   public sealed override
   bool Equals( object obj)
 {
-  TcpCommands.command discriminatedUnion = obj as TcpCommands.command;
-  if (discriminatedUnion != null)
-    return this.Equals(discriminatedUnion);
+  TcpCommands.command other = obj as TcpCommands.command;
+  if (other != null)
+    return this.Equals(other);
   else
     return false;
 }
@@ -729,43 +729,35 @@ public static partial class TcpCommands
   switch (command.Tag)
   {
     case 0:
-      tuple = new Tuple<int, byte[], float, int, int, string>(0, (byte[]) null, 0.0f, 0, 0, "");
+      tuple = new Tuple<int, byte[], float, int, int, string>(0, null, 0.0f, 0, 0, "");
       break;
     case 1:
-      TcpCommands.command.Convert discriminatedUnion1 = (TcpCommands.command.Convert) command;
-      Stream stream1 = discriminatedUnion1.item;
-      tuple = new Tuple<int, byte[], float, int, int, string>(1, TcpCommands.streamToBuf(stream1), q, x, y, format);
+      TcpCommands.command.Convert convert = (TcpCommands.command.Convert) command;
+      tuple = new Tuple<int, byte[], float, int, int, string>(1, TcpCommands.streamToBuf(convert.item), q, x, y, format);
       break;
     case 2:
-      TcpCommands.command.Render discriminatedUnion2 = (TcpCommands.command.Render) command;
-      int num1 = discriminatedUnion2.item4;
-      int num2 = discriminatedUnion2.item3;
-      Stream stream2 = discriminatedUnion2.item1;
-      float num3 = discriminatedUnion2.item2;
-      string str1 = discriminatedUnion2.item5;
-      tuple = new Tuple<int, byte[], float, int, int, string>(2, TcpCommands.streamToBuf(stream2), num3, num2, num1, str1);
+      TcpCommands.command.Render render = (TcpCommands.command.Render) command;
+      tuple = new Tuple<int, byte[], float, int, int, string>(2, TcpCommands.streamToBuf(render.item1), render.item2, render.item3, render.item4, render.item5);
       break;
     case 3:
-      TcpCommands.command.Open discriminatedUnion3 = (TcpCommands.command.Open) command;
-      Stream stream3 = discriminatedUnion3.item;
-      tuple = new Tuple<int, byte[], float, int, int, string>(3, TcpCommands.streamToBuf(stream3), q, x, y, format);
+      TcpCommands.command.Open open = (TcpCommands.command.Open) command;
+      tuple = new Tuple<int, byte[], float, int, int, string>(3, TcpCommands.streamToBuf(open.item), q, x, y, format);
       break;
     case 4:
-      TcpCommands.command.SetQuality discriminatedUnion4 = (TcpCommands.command.SetQuality) command;
-      tuple = new Tuple<int, byte[], float, int, int, string>(4, (byte[]) null, discriminatedUnion4.item, x, y, format);
+      TcpCommands.command.SetQuality setQuality = (TcpCommands.command.SetQuality) command;
+      tuple = new Tuple<int, byte[], float, int, int, string>(4, null, setQuality.item, x, y, format);
       break;
     default:
-      TcpCommands.command.SetResolution discriminatedUnion5 = (TcpCommands.command.SetResolution) command;
-      tuple = new Tuple<int, byte[], float, int, int, string>(5, (byte[]) null, q, discriminatedUnion5.item1, discriminatedUnion5.item2, format);
+      TcpCommands.command.SetResolution setResolution = (TcpCommands.command.SetResolution) command;
+      tuple = new Tuple<int, byte[], float, int, int, string>(5, null, q, setResolution.item1, setResolution.item2, format);
       break;
   }
-  Tuple<int, byte[], float, int, int, string> tuple1 = tuple;
-  this.yDimension = tuple1.Item5;
-  this.xDimension = tuple1.Item4;
-  this._stream = tuple1.Item2;
-  this.qualityValue = tuple1.Item3;
-  this._format = tuple1.Item6;
-  this._commandType = tuple1.Item1;
+  this.yDimension = tuple.Item5;
+  this.xDimension = tuple.Item4;
+  this._stream = tuple.Item2;
+  this.qualityValue = tuple.Item3;
+  this._format = tuple.Item6;
+  this._commandType = tuple.Item1;
 }
   public 
   Command( TcpCommands.command command) : this(command, 1000f, 800, 600, ".png")
@@ -857,11 +849,11 @@ public static partial class TcpCommands
     case 0:
       return TcpCommands.command.End;
     case 1:
-      return TcpCommands.command.NewConvert((Stream) new MemoryStream(this._stream));
+      return TcpCommands.command.NewConvert(new MemoryStream(this._stream));
     case 2:
-      return TcpCommands.command.NewRender((Stream) new MemoryStream(this._stream), this.qualityValue, this.xDimension, this.yDimension, this._format);
+      return TcpCommands.command.NewRender(new MemoryStream(this._stream), this.qualityValue, this.xDimension, this.yDimension, this._format);
     case 3:
-      return TcpCommands.command.NewOpen((Stream) new MemoryStream(this._stream));
+      return TcpCommands.command.NewOpen(new MemoryStream(this._stream));
     case 4:
       return TcpCommands.command.NewSetQuality(this.qualityValue);
     case 5:
