@@ -45,64 +45,64 @@ public static partial class ConvertFlam3
         string nodeName = Helper.op_AtBangGreater(currentXformNode, "name") + "_post";
         string xformName = Helper.op_AtBangGreater(currentXformNode.SelectSingleNode("child::xform"), "name") + "_post";
         XmlNode postNode = Helper.op_LessPlus((currentXformNode), (Flam4XML.CreateNode(XmlNodeType.Element, "xform_node", null)));
-        Helper.op_LessPlus(postNode, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(postNode, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
-            ((XmlNode)xmlAttribute).Value = nodeName;
+            xmlAttribute.Value = nodeName;
             return xmlAttribute;
-        })()));
-        Helper.op_LessPlus(postNode, ((XmlNode)((Func<XmlAttribute>)delegate
+        })());
+        Helper.op_LessPlus(postNode, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("weight");
-            ((XmlNode)xmlAttribute).Value = "1";
+            xmlAttribute.Value = "1";
             return xmlAttribute;
-        })()));
-        Helper.op_LessPlus(postNode, ((XmlNode)((Func<XmlAttribute>)delegate
+        })());
+        Helper.op_LessPlus(postNode, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("opacity");
             string opacity = (flam3Xform.Attributes.GetNamedItem("plotmode") != null) ? "0" : Helper.op_AtQmarkGreater(flam3Xform, "opacity", "1");
-            ((XmlNode)xmlAttribute).Value = opacity;
+            xmlAttribute.Value = opacity;
             return xmlAttribute;
-        })()));
+        })());
         XmlNode xform = Helper.op_LessPlus(postNode, (Flam4XML.CreateNode(XmlNodeType.Element, "xform", null)));
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
-            ((XmlNode)xmlAttribute).Value = xformName;
+            xmlAttribute.Value = xformName;
             return xmlAttribute;
-        })()));
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        })());
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("color_index");
-            ((XmlNode)xmlAttribute).Value = "0";
+            xmlAttribute.Value = "0";
             return xmlAttribute;
-        })()));
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        })());
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("color_speed");
-            ((XmlNode)xmlAttribute).Value = "0";
+            xmlAttribute.Value = "0";
             return xmlAttribute;
-        })()));
+        })());
         XmlNode coefs = Helper.op_LessPlus(xform, (Flam4XML.CreateNode(XmlNodeType.Element, "coefs", null)));
-        Helper.op_LessPlus(coefs, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(coefs, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("adbecf");
-            ((XmlNode)xmlAttribute).Value = post;
+            xmlAttribute.Value = post;
             return xmlAttribute;
-        })()));
+        })());
         XmlNode linear = Helper.op_LessPlus((xform), (Flam4XML.CreateNode(XmlNodeType.Element, "var", null)));
-        Helper.op_LessPlus(linear, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(linear, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
-            ((XmlNode)xmlAttribute).Value = "linear";
+            xmlAttribute.Value = "linear";
             return xmlAttribute;
-        })()));
-        Helper.op_LessPlus(linear, ((XmlNode)((Func<XmlAttribute>)delegate
+        })());
+        Helper.op_LessPlus(linear, ((Func<XmlAttribute>)delegate
         {
             XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("weight");
-            ((XmlNode)xmlAttribute).Value = "1";
+            xmlAttribute.Value = "1";
             return xmlAttribute;
-        })()));
+        })());
         return postNode;
     }
 
@@ -143,12 +143,12 @@ public static partial class ConvertFlam3
                 XmlNode target = @var;
                 Func<XmlAttribute> createAttribute = delegate
                 {
-                    XmlAttribute node3 = Flam4XML.CreateAttribute(this.parameter);
-                    ((XmlNode)node3).Value = Helper.op_AtBangGreater(this.flam3Xform, name);
-                    return node3;
+                    XmlAttribute attribute = Flam4XML.CreateAttribute(this.parameter);
+                    attribute.Value = Helper.op_AtBangGreater(this.flam3Xform, name);
+                    return attribute;
                 };
 
-                Helper.op_LessPlus(target, (XmlNode)createAttribute());
+                Helper.op_LessPlus(target, createAttribute());
                 return SeqModule.Empty<XmlNode>();
             }
             else
@@ -222,20 +222,20 @@ public static partial class ConvertFlam3
                 XmlNode @var = Flam4XML.CreateNode(XmlNodeType.Element, "var", null);
 
                 Helper.op_LessPlus(@var,
-                                                ((XmlNode)((Func<XmlAttribute>)delegate
+                                                ((Func<XmlAttribute>)delegate
                 {
                     XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
-                    ((XmlNode)xmlAttribute).Value = flam3Alias;
+                    xmlAttribute.Value = flam3Alias;
                     return xmlAttribute;
-                })()));
+                })());
 
                 Helper.op_LessPlus(@var,
-                                        ((XmlNode)((Func<XmlAttribute>)delegate
+                                        ((Func<XmlAttribute>)delegate
                 {
                     XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("weight");
-                    ((XmlNode)xmlAttribute).Value = attr.Value;
+                    xmlAttribute.Value = attr.Value;
                     return xmlAttribute;
-                })()));
+                })());
 
                 FSharpFunc<string, IEnumerable<XmlNode>> f =
                     new ParameterAliasCopier(Flam4XML, flam3Xform, @var);
@@ -371,46 +371,46 @@ public static partial class ConvertFlam3
         XmlNode xformNode = Helper.op_LessPlus(flam4Keyframe,
                                 Flam4XML.CreateNode(XmlNodeType.Element, "xform_node", null));
 
-        Helper.op_LessPlus(xformNode, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(xformNode, ((Func<XmlAttribute>)delegate
         {
-            XmlAttribute xmlAttribute2 = Flam4XML.CreateAttribute("name");
-            ((XmlNode)xmlAttribute2).Value = nodeName;
-            return xmlAttribute2;
-        })()));
+            XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
+            xmlAttribute.Value = nodeName;
+            return xmlAttribute;
+        })());
 
         XmlNode xform = Helper.op_LessPlus(xformNode, Flam4XML.CreateNode(XmlNodeType.Element, "xform", null));
 
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
-            XmlAttribute xmlAttribute2 = Flam4XML.CreateAttribute("name");
-            ((XmlNode)xmlAttribute2).Value = xformName;
-            return xmlAttribute2;
-        })()));
+            XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("name");
+            xmlAttribute.Value = xformName;
+            return xmlAttribute;
+        })());
 
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
-            XmlAttribute xmlAttribute2 = Flam4XML.CreateAttribute("color_index");
-            ((XmlNode)xmlAttribute2).Value = Helper.op_AtQmarkGreater(flam3Xform, "color", "0");
-            return xmlAttribute2;
-        })()));
+            XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("color_index");
+            xmlAttribute.Value = Helper.op_AtQmarkGreater(flam3Xform, "color", "0");
+            return xmlAttribute;
+        })());
 
-        Helper.op_LessPlus(xform, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(xform, ((Func<XmlAttribute>)delegate
         {
-            XmlAttribute xmlAttribute2 = Flam4XML.CreateAttribute("color_speed");
+            XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("color_speed");
             float colorSpeed = 0.5f - 0.5f * float.Parse(Helper.op_AtQmarkGreater(flam3Xform, "symmetry", "0"), NumberStyles.Float, CultureInfo.InvariantCulture);
             string value = colorSpeed.ToString(null, CultureInfo.InvariantCulture);
-            ((XmlNode)xmlAttribute2).Value = Helper.op_AtQmarkGreater(flam3Xform, "color_speed", value);
-            return xmlAttribute2;
-        })()));
+            xmlAttribute.Value = Helper.op_AtQmarkGreater(flam3Xform, "color_speed", value);
+            return xmlAttribute;
+        })());
 
         XmlNode coefs = Helper.op_LessPlus(xform, Flam4XML.CreateNode(XmlNodeType.Element, "coefs", null));
 
-        Helper.op_LessPlus(coefs, ((XmlNode)((Func<XmlAttribute>)delegate
+        Helper.op_LessPlus(coefs, ((Func<XmlAttribute>)delegate
         {
-            XmlAttribute xmlAttribute2 = Flam4XML.CreateAttribute("adbecf");
-            ((XmlNode)xmlAttribute2).Value = Helper.op_AtQmarkGreater(flam3Xform, "coefs", "0 0 0 0 0 0");
-            return xmlAttribute2;
-        })()));
+            XmlAttribute xmlAttribute = Flam4XML.CreateAttribute("adbecf");
+            xmlAttribute.Value = Helper.op_AtQmarkGreater(flam3Xform, "coefs", "0 0 0 0 0 0");
+            return xmlAttribute;
+        })());
 
         IEnumerable<XmlNode> source = new VariationSequence(Flam4XML, flam3Xform, null, null, 0, null);
 

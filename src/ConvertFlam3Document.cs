@@ -10,8 +10,8 @@ public static partial class ConvertFlam3
     internal static XmlNode AddAttribute(XmlDocument Flam4XML, XmlNode node, string name, string value)
     {
         XmlAttribute xmlAttribute = Flam4XML.CreateAttribute(name);
-        ((XmlNode)xmlAttribute).Value = value;
-        return Helper.op_LessPlus(node, (XmlNode)xmlAttribute);
+        xmlAttribute.Value = value;
+        return Helper.op_LessPlus(node, xmlAttribute);
     }
 
     // A nested xform_node without an xform child: a link to the node of that name (state and discard default to 0).
