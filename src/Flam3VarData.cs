@@ -5,8 +5,8 @@ using App.BitMasks;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Internals = App.BitMasks;
-using Tupa = System.Tuple<string, string>;
-using Tupa2 = System.Tuple<string, Microsoft.FSharp.Collections.FSharpList<string>>;
+using AliasPair = System.Tuple<string, string>;
+using NamedList = System.Tuple<string, Microsoft.FSharp.Collections.FSharpList<string>>;
 
 public static class Flam3VarData
 {
@@ -14,25 +14,25 @@ public static class Flam3VarData
     {
         //Create dictionary of alias and name pairings
        var aliasDict = new Dictionary<string,string>(50);
-       List<Tupa> aliasList = new List<Tupa>() { new Tupa("exp", "v_exp"),  new Tupa("log", "v_log"), new Tupa("sin", "v_sin"),  new Tupa("cos", "v_cos") ,
-           new Tupa("tan", "v_tan"), new Tupa("sec", "v_sec") , new Tupa("csc", "v_csc") , new Tupa("cot", "v_cot"), new Tupa("sinh", "v_sinh"), new Tupa("cosh", "v_cosh"),
-           new Tupa("tanh", "v_tanh"), new Tupa("sech", "v_sech"), new Tupa("csch", "v_csch"), new Tupa("coth", "v_coth"), new Tupa("cross", "v_cross")};
+       List<AliasPair> aliasList = new List<AliasPair>() { new AliasPair("exp", "v_exp"),  new AliasPair("log", "v_log"), new AliasPair("sin", "v_sin"),  new AliasPair("cos", "v_cos") ,
+           new AliasPair("tan", "v_tan"), new AliasPair("sec", "v_sec") , new AliasPair("csc", "v_csc") , new AliasPair("cot", "v_cot"), new AliasPair("sinh", "v_sinh"), new AliasPair("cosh", "v_cosh"),
+           new AliasPair("tanh", "v_tanh"), new AliasPair("sech", "v_sech"), new AliasPair("csch", "v_csch"), new AliasPair("coth", "v_coth"), new AliasPair("cross", "v_cross")};
 
         foreach(var tup in aliasList){aliasDict.Add(tup.Item1, tup.Item2);}
 
         //Get the value of the key from the dictionary or, if not present, the current named variation
-        string name2;
-        return aliasDict.TryGetValue(name, out name2) ? name2 : name;
+        string variationName;
+        return aliasDict.TryGetValue(name, out variationName) ? variationName : name;
     }
 
     public static FSharpList<string> deAliasParameterNames(string name) //returns a list of equivalent parameter names, 1st is always base name.
     {
         var deAliasDictionary = new Dictionary<string, FSharpList<string>>();
-        List<Tupa2> deAliasList = new List<Tupa2>() {
-            new Tupa2("oscilloscope_separation", FSharpList<string>.Cons("oscope_separation", FSharpList<string>.Empty) ),
-            new Tupa2("oscilloscope_frequency", FSharpList<string>.Cons("oscope_frequency", FSharpList<string>.Empty) ),
-            new Tupa2("oscilloscope_amplitude", FSharpList<string>.Cons("oscope_amplitude", FSharpList<string>.Empty) ),
-            new Tupa2("oscilloscope_damping", FSharpList<string>.Cons("oscope_damping", FSharpList<string>.Empty) )
+        List<NamedList> deAliasList = new List<NamedList>() {
+            new NamedList("oscilloscope_separation", FSharpList<string>.Cons("oscope_separation", FSharpList<string>.Empty) ),
+            new NamedList("oscilloscope_frequency", FSharpList<string>.Cons("oscope_frequency", FSharpList<string>.Empty) ),
+            new NamedList("oscilloscope_amplitude", FSharpList<string>.Cons("oscope_amplitude", FSharpList<string>.Empty) ),
+            new NamedList("oscilloscope_damping", FSharpList<string>.Cons("oscope_damping", FSharpList<string>.Empty) )
         };
         foreach (var tup in deAliasList) { deAliasDictionary.Add(tup.Item1, tup.Item2); }
     
@@ -48,7 +48,7 @@ public static class Flam3VarData
     {
         get { return Internals.VariationTables.VariationParamsBuilder; }
     }
-    internal static FSharpList<Tupa2> InternalVariationPairs {
+    internal static FSharpList<NamedList> InternalVariationPairs {
         get { return Internals.VariationTables.VariationList; }
     }
     public static Dictionary<string, FSharpList<string>> flam3PreVariations{
@@ -57,7 +57,7 @@ public static class Flam3VarData
     internal static Dictionary<string, FSharpList<string>> InternalPreVariations { 
         get { return Internals.VariationTables.PreTransformParamsBuilder; }
     }
-    internal static FSharpList<Tupa2> InternalPreVariationPairs {
+    internal static FSharpList<NamedList> InternalPreVariationPairs {
         get { return Internals.VariationTables.PreTransformList; }
     }
     public static Dictionary<string, FSharpList<string>> flam3PostVariations{
@@ -66,18 +66,18 @@ public static class Flam3VarData
     internal static Dictionary<string, FSharpList<string>> InternalPostVariations{ 
         get { return Internals.VariationTables.PostTransformParamsBuilder; }
     }
-    internal static FSharpList<Tupa2> InternalPostVariationPairs{
+    internal static FSharpList<NamedList> InternalPostVariationPairs{
         get { return Internals.VariationTables.PostTransformList; }
     }
 
     [Serializable]
-    internal class VariationTableAdder : FSharpFunc<Tupa2, Unit>
+    internal class VariationTableAdder : FSharpFunc<NamedList, Unit>
     {
         internal VariationTableAdder()
         {
         }
 
-        public override Unit Invoke(Tupa2 x)
+        public override Unit Invoke(NamedList x)
         {
             InternalVariations.Add(x.Item1, x.Item2);
             return null;
@@ -85,13 +85,13 @@ public static class Flam3VarData
     }
 
     [Serializable]
-    internal class PreVariationTableAdder : FSharpFunc<Tupa2, Unit>
+    internal class PreVariationTableAdder : FSharpFunc<NamedList, Unit>
     {
         internal PreVariationTableAdder()
         {
         }
 
-        public override Unit Invoke(Tupa2 x)
+        public override Unit Invoke(NamedList x)
         {
             InternalPreVariations.Add(x.Item1, x.Item2);
             return null;
@@ -99,13 +99,13 @@ public static class Flam3VarData
     }
 
     [Serializable]
-    internal class PostVariationTableAdder : FSharpFunc<Tupa2, Unit>
+    internal class PostVariationTableAdder : FSharpFunc<NamedList, Unit>
     {
         internal PostVariationTableAdder()
         {
         }
 
-        public override Unit Invoke(Tupa2 x)
+        public override Unit Invoke(NamedList x)
         {
             InternalPostVariations.Add(x.Item1, x.Item2);
             return null;
