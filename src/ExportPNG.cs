@@ -13,11 +13,11 @@ using System.Runtime.InteropServices;
 public static class ExportPNG
 {
   // Static methods
-  internal static void WriteClampedPixel(float[][] buffer, long ydim, int pitch, byte[] pixels, int page, int x, int yCoord, int xCoord, Unit unitVar0) {
+  internal static void WriteClampedPixel(float[][] buffer, long ydim, int pitch, byte[] pixels, int page, int index, int yCoord, int xCoord, Unit unitVar0) {
     float a;
-    pixels[(((int)ydim) - yCoord - (1)) * pitch + xCoord * 3 + 2] = (byte)(255 * ((a = Math.Max(a = buffer[page][x * 4 + 0], 0F)) < 1 ? a : 1));
-    pixels[(((int)ydim) - yCoord - (1)) * pitch + xCoord * 3 + 1] = (byte)(255 * ((a = Math.Max(a = buffer[page][x * 4 + 1], 0F)) < 1 ? a : 1));
-    pixels[(((int)ydim) - yCoord - (1)) * pitch + xCoord * 3 + 0] = (byte)(255 * ((a = Math.Max(a = buffer[page][x * 4 + 2], 0F)) < 1 ? a : 1));
+    pixels[((int)ydim - yCoord - 1) * pitch + xCoord * 3 + 2] = (byte)(255 * ((a = Math.Max(buffer[page][index * 4 + 0], 0F)) < 1 ? a : 1));
+    pixels[((int)ydim - yCoord - 1) * pitch + xCoord * 3 + 1] = (byte)(255 * ((a = Math.Max(buffer[page][index * 4 + 1], 0F)) < 1 ? a : 1));
+    pixels[((int)ydim - yCoord - 1) * pitch + xCoord * 3 + 0] = (byte)(255 * ((a = Math.Max(buffer[page][index * 4 + 2], 0F)) < 1 ? a : 1));
   }
   [CompilationArgumentCounts(new int[] { 1, 1, 1, 1, 1, })]
   public static void writeImage(float[][] buffer, long xdim, long ydim, Stream output, string format) {
@@ -28,11 +28,11 @@ public static class ExportPNG
       byte[] pixels = ArrayModule.Create<byte>(pitch * (int)ydim, (byte)(0));
       for (int p = 0; p < buffer.Length; ++p) {
         for (int i = 0; i <= buffer[p].Length/4 - 1; ++i) {
-          int c_x = (int)Math.Ceiling((double)xdim / buffer.Length);
-          int y = i / c_x;
-          int x = ((p - y) * c_x + i);
+          int pageWidth = (int)Math.Ceiling((double)xdim / buffer.Length);
+          int y = i / pageWidth;
+          int x = ((p - y) * pageWidth + i);
           if (x < (int)xdim && y < (int)ydim) {
-            WriteClampedPixel(buffer, ydim, pitch, pixels, p, i, y, x, (Unit)null);
+            WriteClampedPixel(buffer, ydim, pitch, pixels, p, i, y, x, null);
           }
         }
       }
