@@ -12,22 +12,22 @@ public static partial class Program {
     if (args.IsEmpty) {
       return settings;
     }
-    ParsedArgs _arg1 = ParseArgs(args);
+    ParsedArgs parsed = ParseArgs(args);
     Tuple<int, int> res = settings.Item1;
     float quality = settings.Item2;
     FSharpList<string> outputs = settings.Item3;
     FSharpList<string> files = settings.Item4;
     bool verbose = settings.Item5;
     FSharpList<string> rest;
-    switch (_arg1.Tag) {
+    switch (parsed.Tag) {
       case 0: {
-        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice1Of7)_arg1).Item;
+        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice1Of7)parsed).Item;
         files = ListModule.Append<string>(files, item.Item1);
         rest = item.Item2;
         break;
       }
       case 1: {
-        Tuple<Tuple<string, string>, FSharpList<string>> item = ((ParsedArgs.Choice2Of7)_arg1).Item;
+        Tuple<Tuple<string, string>, FSharpList<string>> item = ((ParsedArgs.Choice2Of7)parsed).Item;
         using (FileStream flam3 = File.OpenRead(item.Item1.Item1)) {
           using (FileStream flam4 = File.Create(item.Item1.Item2)) {
             ConvertFlam3.convertFlam3ToFlam4(flam3, flam4);
@@ -38,30 +38,30 @@ public static partial class Program {
         break;
       }
       case 2: {
-        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice3Of7)_arg1).Item;
+        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice3Of7)parsed).Item;
         outputs = ListModule.Append<string>(outputs, item.Item1);
         rest = item.Item2;
         break;
       }
       case 3: {
-        Tuple<Tuple<string, string>, FSharpList<string>> item = ((ParsedArgs.Choice4Of7)_arg1).Item;
+        Tuple<Tuple<string, string>, FSharpList<string>> item = ((ParsedArgs.Choice4Of7)parsed).Item;
         res = Tuple.Create(int.Parse(item.Item1.Item1, CultureInfo.InvariantCulture), int.Parse(item.Item1.Item2, CultureInfo.InvariantCulture));
         rest = item.Item2;
         break;
       }
       case 4: {
-        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice5Of7)_arg1).Item;
+        Tuple<FSharpList<string>, FSharpList<string>> item = ((ParsedArgs.Choice5Of7)parsed).Item;
         return new Program.FailingFunc().Invoke("Unknown argument: " + String.Join(" ", item.Item1));
       }
       case 5: {
-        Tuple<string, FSharpList<string>> item = ((ParsedArgs.Choice6Of7)_arg1).Item;
+        Tuple<string, FSharpList<string>> item = ((ParsedArgs.Choice6Of7)parsed).Item;
         quality = float.Parse(item.Item1, NumberStyles.Float, CultureInfo.InvariantCulture);
         rest = item.Item2;
         break;
       }
       default:
         verbose = true;
-        rest = ((ParsedArgs.Choice7Of7)_arg1).Item;
+        rest = ((ParsedArgs.Choice7Of7)parsed).Item;
         break;
     }
     return ReadArgs(rest, Tuple.Create(res, quality, outputs, files, verbose), converted);
