@@ -1056,9 +1056,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override string Invoke(string arg30)
+        public override string Invoke(string deviceName)
         {
-            return this.Inner.Invoke(arg30);
+            return this.Inner.Invoke(deviceName);
         }
     }
 
@@ -1073,9 +1073,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<string, string> Invoke(int arg20)
+        public override FSharpFunc<string, string> Invoke(int deviceCount)
         {
-            FSharpFunc<string, string> result = this.Inner.Invoke(arg20);
+            FSharpFunc<string, string> result = this.Inner.Invoke(deviceCount);
             return new StringFuncWrapper(result);
         }
     }
@@ -1091,9 +1091,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<int, FSharpFunc<string, string>> Invoke(int arg10)
+        public override FSharpFunc<int, FSharpFunc<string, string>> Invoke(int deviceNumber)
         {
-            FSharpFunc<int, FSharpFunc<string, string>> result = this.Inner.Invoke(arg10);
+            FSharpFunc<int, FSharpFunc<string, string>> result = this.Inner.Invoke(deviceNumber);
             return new IntStringFuncWrapper(result);
         }
     }
@@ -1109,9 +1109,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override string Invoke(string arg30)
+        public override string Invoke(string deviceName)
         {
-            return this.Inner.Invoke(arg30);
+            return this.Inner.Invoke(deviceName);
         }
     }
 
@@ -1126,9 +1126,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<string, string> Invoke(int arg20)
+        public override FSharpFunc<string, string> Invoke(int deviceCount)
         {
-            FSharpFunc<string, string> result = this.Inner.Invoke(arg20);
+            FSharpFunc<string, string> result = this.Inner.Invoke(deviceCount);
             return new StringFuncWrapperB(result);
         }
     }
@@ -1144,9 +1144,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<int, FSharpFunc<string, string>> Invoke(int arg10)
+        public override FSharpFunc<int, FSharpFunc<string, string>> Invoke(int deviceNumber)
         {
-            FSharpFunc<int, FSharpFunc<string, string>> result = this.Inner.Invoke(arg10);
+            FSharpFunc<int, FSharpFunc<string, string>> result = this.Inner.Invoke(deviceNumber);
             return new IntStringFuncWrapperB(result);
         }
     }
@@ -1807,16 +1807,16 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
     internal class ReplaceBufferPagesFunc : FSharpFunc<int, Unit>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public BufferManager objectArg;
+        public BufferManager bufferManager;
 
-        internal ReplaceBufferPagesFunc(BufferManager objectArg)
+        internal ReplaceBufferPagesFunc(BufferManager bufferManager)
         {
-            this.objectArg = objectArg;
+            this.bufferManager = bufferManager;
         }
 
-        public override Unit Invoke(int arg00)
+        public override Unit Invoke(int deviceIndex)
         {
-            this.objectArg.offLoadBuffersReplace(arg00);
+            this.bufferManager.offLoadBuffersReplace(deviceIndex);
             return null;
         }
     }
@@ -1832,9 +1832,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override Unit Invoke(long arg20)
+        public override Unit Invoke(long pageCount)
         {
-            return this.Inner.Invoke(arg20);
+            return this.Inner.Invoke(pageCount);
         }
     }
 
@@ -1849,9 +1849,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<long, Unit> Invoke(int arg10)
+        public override FSharpFunc<long, Unit> Invoke(int page)
         {
-            FSharpFunc<long, Unit> result = this.Inner.Invoke(arg10);
+            FSharpFunc<long, Unit> result = this.Inner.Invoke(page);
             return new LongFuncWrapper(result);
         }
     }
@@ -1860,16 +1860,16 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
     internal class ReplaceBufferPagesFuncB : FSharpFunc<int, Unit>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public BufferManager objectArg;
+        public BufferManager bufferManager;
 
-        internal ReplaceBufferPagesFuncB(BufferManager objectArg)
+        internal ReplaceBufferPagesFuncB(BufferManager bufferManager)
         {
-            this.objectArg = objectArg;
+            this.bufferManager = bufferManager;
         }
 
-        public override Unit Invoke(int arg00)
+        public override Unit Invoke(int deviceIndex)
         {
-            this.objectArg.offLoadBuffersReplace(arg00);
+            this.bufferManager.offLoadBuffersReplace(deviceIndex);
             return null;
         }
     }
@@ -1878,16 +1878,16 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
     internal class AccumBufferPagesFunc : FSharpFunc<int, Unit>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public BufferManager objectArg;
+        public BufferManager bufferManager;
 
-        internal AccumBufferPagesFunc(BufferManager objectArg)
+        internal AccumBufferPagesFunc(BufferManager bufferManager)
         {
-            this.objectArg = objectArg;
+            this.bufferManager = bufferManager;
         }
 
-        public override Unit Invoke(int arg00)
+        public override Unit Invoke(int deviceIndex)
         {
-            this.objectArg.offLoadBuffersAccum(arg00);
+            this.bufferManager.offLoadBuffersAccum(deviceIndex);
             return null;
         }
     }
@@ -1903,9 +1903,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override string Invoke(long arg20)
+        public override string Invoke(long pageCount)
         {
-            return this.Inner.Invoke(arg20);
+            return this.Inner.Invoke(pageCount);
         }
     }
 
@@ -1920,9 +1920,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<long, string> Invoke(int arg10)
+        public override FSharpFunc<long, string> Invoke(int page)
         {
-            FSharpFunc<long, string> result = this.Inner.Invoke(arg10);
+            FSharpFunc<long, string> result = this.Inner.Invoke(page);
             return new LongFormatFunc(result);
         }
     }
@@ -1938,9 +1938,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override Unit Invoke(string arg20)
+        public override Unit Invoke(string text)
         {
-            return this.Inner.Invoke(arg20);
+            return this.Inner.Invoke(text);
         }
     }
 
@@ -1955,9 +1955,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<string, Unit> Invoke(int arg10)
+        public override FSharpFunc<string, Unit> Invoke(int number)
         {
-            FSharpFunc<string, Unit> result = this.Inner.Invoke(arg10);
+            FSharpFunc<string, Unit> result = this.Inner.Invoke(number);
             return new StringUnitWrapper(result);
         }
     }
@@ -1973,9 +1973,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override Unit Invoke(string arg20)
+        public override Unit Invoke(string text)
         {
-            return this.Inner.Invoke(arg20);
+            return this.Inner.Invoke(text);
         }
     }
 
@@ -1990,9 +1990,9 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
             this.Inner = inner;
         }
 
-        public override FSharpFunc<string, Unit> Invoke(int arg10)
+        public override FSharpFunc<string, Unit> Invoke(int number)
         {
-            FSharpFunc<string, Unit> result = this.Inner.Invoke(arg10);
+            FSharpFunc<string, Unit> result = this.Inner.Invoke(number);
             return new StringUnitWrapperB(result);
         }
     }
