@@ -618,8 +618,8 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         public override FSharpList<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>> Invoke(Tuple<ComputePlatform, ComputeContextPropertyList> tupledArg)
         {
             ComputePlatform platform = tupledArg.Item1;
-            ComputeContextPropertyList item = tupledArg.Item2;
-            return SeqModule.ToList<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>>(new PlatformDeviceContextSequence(platform, item, null, null, 0, null));
+            ComputeContextPropertyList contextProps = tupledArg.Item2;
+            return SeqModule.ToList<Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList>>(new PlatformDeviceContextSequence(platform, contextProps, null, null, 0, null));
         }
     }
   
@@ -631,10 +631,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         }
         public override bool Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
         {
-            ComputePlatform item = tupledArg.Item1;
-            ComputeDevice item2 = tupledArg.Item2;
-            ComputeContextPropertyList item3 = tupledArg.Item3;
-            return item2.Type == ComputeDeviceTypes.Gpu;
+            return tupledArg.Item2.Type == ComputeDeviceTypes.Gpu;
         }
     }
     [Serializable]
@@ -645,10 +642,7 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         }
         public override bool Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
         {
-            ComputePlatform item = tupledArg.Item1;
-            ComputeDevice item2 = tupledArg.Item2;
-            ComputeContextPropertyList item3 = tupledArg.Item3;
-            return item2.Type == ComputeDeviceTypes.Cpu;
+            return tupledArg.Item2.Type == ComputeDeviceTypes.Cpu;
         }
     }
     [Serializable]
@@ -659,21 +653,18 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
         }
         public override IEnumerable<CLDevice> Invoke(Tuple<ComputePlatform, ComputeDevice, ComputeContextPropertyList> tupledArg)
         {
-            ComputePlatform item = tupledArg.Item1;
-            ComputeDevice item2 = tupledArg.Item2;
-            ComputeContextPropertyList item3 = tupledArg.Item3;
+            ComputePlatform platform = tupledArg.Item1;
+            ComputeDevice device = tupledArg.Item2;
+            ComputeContextPropertyList contextProps = tupledArg.Item3;
             List<ComputeDevice> devices = new List<ComputeDevice>();
-            devices.Add(item2);
+            devices.Add(device);
             var devs = new ReadOnlyCollection<ComputeDevice>(devices);
-            var context = new ComputeContext(devs, item3, null, new IntPtr(0));
-            int num = string.Equals(item.Name, "ATI Stream") ? 1 : 3;
-            ComputeDevice device = item2;
-            ComputeContext context2 = context;
-            ComputeCommandQueue commands = new ComputeCommandQueue(context, item2, ComputeCommandQueueFlags.None);
-            int eventCount = num;
-            ComputeEvent[] synchEvents = ArrayModule.Create<ComputeEvent>(num, null);
-            FSharpOption<CompilerService> options = (Environment.isMono ? null : FSharpOption<CompilerService>.Some(new CompilerService(item2.Name)));
-            return SeqModule.Singleton<CLDevice>(new CLDevice(device, context2, commands, eventCount, synchEvents, options, item));
+            var context = new ComputeContext(devs, contextProps, null, new IntPtr(0));
+            int eventCount = string.Equals(platform.Name, "ATI Stream") ? 1 : 3;
+            ComputeCommandQueue commands = new ComputeCommandQueue(context, device, ComputeCommandQueueFlags.None);
+            ComputeEvent[] synchEvents = ArrayModule.Create<ComputeEvent>(eventCount, null);
+            FSharpOption<CompilerService> options = (Environment.isMono ? null : FSharpOption<CompilerService>.Some(new CompilerService(device.Name)));
+            return SeqModule.Singleton<CLDevice>(new CLDevice(device, context, commands, eventCount, synchEvents, options, platform));
         }
     }
     
@@ -1725,11 +1716,11 @@ kernel void clearBuffer(global float4* buffer, int xdim, int ydim)
 
         public override IEnumerable<float> Invoke(Tuple<float, float, float, float> tupledArg)
         {
-            float first = tupledArg.Item1;
-            float item = tupledArg.Item2;
-            float item2 = tupledArg.Item3;
-            float item3 = tupledArg.Item4;
-            return SeqModule.Append<float>(SeqModule.Singleton<float>(first), SeqModule.Delay<float>(new ThreeFloatSequence(item, item2, item3)));
+            float red = tupledArg.Item1;
+            float green = tupledArg.Item2;
+            float blue = tupledArg.Item3;
+            float alpha = tupledArg.Item4;
+            return SeqModule.Append<float>(SeqModule.Singleton<float>(red), SeqModule.Delay<float>(new ThreeFloatSequence(green, blue, alpha)));
         }
     }
 
