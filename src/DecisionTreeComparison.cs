@@ -104,9 +104,9 @@ public static partial class GenerateKernel  {
             {
               DecisionTree.Branch thisBranch = (DecisionTree.Branch)this;
               DecisionTree.Branch objBranch = (DecisionTree.Branch)obj;
-              float item = thisBranch.item1;
-              float item2 = objBranch.item1;
-              bool sameWeight = (item != item && item2 != item2) || item == item2;
+              float weight = thisBranch.item1;
+              float objWeight = objBranch.item1;
+              bool sameWeight = (weight != weight && objWeight != objWeight) || weight == objWeight;
               if (sameWeight)
               {
                 if (thisBranch.item2.Equals(objBranch.item2))

@@ -1059,24 +1059,24 @@ public static partial class GenerateKernel  {
     {
       DecisionTree.Branch thisBranch = (DecisionTree.Branch)@this;
       DecisionTree.Branch objBranch = (DecisionTree.Branch)obj;
-      float item = thisBranch.item1;
-      float item2 = objBranch.item1;
+      float weight = thisBranch.item1;
+      float objWeight = objBranch.item1;
       int num;
-      if (item < item2)
+      if (weight < objWeight)
       {
         num = -1;
       }
-      else if (item > item2)
+      else if (weight > objWeight)
       {
         num = 1;
       }
-      else if (item == item2)
+      else if (weight == objWeight)
       {
         num = 0;
       }
       else
       {
-        num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, item, item2);
+        num = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<float>(genericComparer, weight, objWeight);
       }
       if (num != 0)
       {
@@ -1156,13 +1156,13 @@ public static partial class GenerateKernel  {
     else
     {
       DecisionTree.Branch branch = (DecisionTree.Branch)decisionTree;
-      DecisionTree item = branch.item3;
-      DecisionTree item2 = branch.item2;
-      string code2 = GenerateKernel.BuildTreeKernelCode(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, initial, item2, code, tabStop + 1, weight);
-      string code3 = GenerateKernel.BuildTreeKernelCode(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, initial, item, code, tabStop + 1, weight + GenerateKernel.GetWeight(item2));
-      float num = weight + GenerateKernel.GetWeight(item2);
-      string threshold = num.ToString(CultureInfo.InvariantCulture);
-      result = tabRX.Replace(rightRX.Replace(leftRX.Replace(weightRX.Replace(code, threshold), code2), code3), new string('\t', tabStop));
+      DecisionTree right = branch.item3;
+      DecisionTree left = branch.item2;
+      string leftCode = GenerateKernel.BuildTreeKernelCode(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, initial, left, code, tabStop + 1, weight);
+      string rightCode = GenerateKernel.BuildTreeKernelCode(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, initial, right, code, tabStop + 1, weight + GenerateKernel.GetWeight(left));
+      float split = weight + GenerateKernel.GetWeight(left);
+      string threshold = split.ToString(CultureInfo.InvariantCulture);
+      result = tabRX.Replace(rightRX.Replace(leftRX.Replace(weightRX.Replace(code, threshold), leftCode), rightCode), new string('\t', tabStop));
     }
     return result;
   }
