@@ -185,8 +185,8 @@ public static partial class LoadFlam4
       float[] values = Array.ConvertAll(tokens, token => float.Parse(token, NumberStyles.Float, CultureInfo.InvariantCulture));
       rawPalette = ListModule.OfArray<float>(Array.ConvertAll(values, value => value / 255f));
     } else {
-      string str2 = "Invalid palette format: " + format;
-      throw new Exception(str2);
+      string message = "Invalid palette format: " + format;
+      throw new Exception(message);
     }
     return new FlameData.Palette(ListModule.Reverse<Tuple<float, float, float, float>>(LoadFlam4.CollectPaletteColors(rawPalette, FSharpList<Tuple<float, float, float, float>>.Empty)));
   }
@@ -222,12 +222,11 @@ public static partial class LoadFlam4
   private sealed class UnmangleEvaluator {
     internal string Invoke(Match match) {
       char ch = (char) Convert.ToInt16(match.Value.Substring(1), 16);
-      object obj1 = (object) ch;
-      if (obj1 != null) {
-        if (obj1 is IFormattable)
-          return ((IFormattable) obj1).ToString((string) null, (IFormatProvider) CultureInfo.InvariantCulture);
-        object obj2 = obj1;
-        return obj2.ToString();
+      object boxed = ch;
+      if (boxed != null) {
+        if (boxed is IFormattable)
+          return ((IFormattable) boxed).ToString(null, CultureInfo.InvariantCulture);
+        return boxed.ToString();
       }
       return "";
     }
