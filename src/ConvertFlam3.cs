@@ -214,8 +214,8 @@ public static partial class ConvertFlam3
         {
             string flam3Alias = Flam3VarData.getFlam3Alias(attr.Name);
 
-            FSharpList<string> tmp = null;
-            var matchValue = new System.Tuple<bool, FSharpList<string>>(Flam3VarData.flam3Variations.TryGetValue(flam3Alias, out tmp), tmp);
+            FSharpList<string> parameters = null;
+            var matchValue = new System.Tuple<bool, FSharpList<string>>(Flam3VarData.flam3Variations.TryGetValue(flam3Alias, out parameters), parameters);
 
             if (matchValue.Item1)
             {

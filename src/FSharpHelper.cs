@@ -233,8 +233,8 @@ public static partial class Helper
             bool done = false;
             while (!done)
             {
-                TaskUnion item1 = null;
-                Tuple<bool, TaskUnion> tuple = new Tuple<bool, TaskUnion>(this.@this.taskPool.TryDequeue(out item1), item1);
+                TaskUnion dequeued = null;
+                Tuple<bool, TaskUnion> tuple = new Tuple<bool, TaskUnion>(this.@this.taskPool.TryDequeue(out dequeued), dequeued);
                 if (tuple.Item1)
                 {
                     if (tuple.Item2 is TaskUnion._Done)
