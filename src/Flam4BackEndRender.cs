@@ -31,7 +31,7 @@ public static partial class Core
     public partial class Flam4BackEnd
     {
         /// <summary>
-        /// The flame as the kernel reads it (FLAM4.md section 3): the xforms, the links, then the
+        /// The flame as the kernel reads it: the xforms, the links, then the
         /// rasterising affine, which maps the viewport (widened to the image's shape) onto [-1,1]^3.
         /// </summary>
         internal float[] flattenFlame(FlameParameter flame)
