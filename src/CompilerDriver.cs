@@ -27,7 +27,7 @@ public static partial class CompilerDriver
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public CompilerDriver.CompilerService @this;
     public override FSharpAsync<byte[]> Invoke(byte[] sizeBytes) {
-      return CommonExtensions.AsyncReadBytes((Stream)this.@this.Pipe, System.BitConverter.ToInt32(sizeBytes, 0));
+      return CommonExtensions.AsyncReadBytes(this.@this.Pipe, System.BitConverter.ToInt32(sizeBytes, 0));
     }
   }
   [Serializable]
@@ -35,7 +35,7 @@ public static partial class CompilerDriver
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public CompilerDriver.CompilerService @this;
     public override FSharpAsync<byte[]> Invoke(Unit unitVar) {
-      return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<byte[], byte[]>(CommonExtensions.AsyncReadBytes((Stream)this.@this.Pipe, sizeof(int)), new CompilerDriver.ReadBodyFunc(this.@this));
+      return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind<byte[], byte[]>(CommonExtensions.AsyncReadBytes(this.@this.Pipe, sizeof(int)), new CompilerDriver.ReadBodyFunc(this.@this));
     }
   }
 
@@ -61,7 +61,7 @@ public static partial class CompilerDriver
     }
     internal byte[] readMessage() {
       FSharpAsync<byte[]> readAsync = ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<byte[]>(new CompilerDriver.ReadHeaderFunc(this));
-      return FSharpAsync.RunSynchronously<byte[]>(readAsync, (FSharpOption<int>)(null), (FSharpOption<CancellationToken>)(null));
+      return FSharpAsync.RunSynchronously<byte[]>(readAsync, null, null);
     }
     internal void writeMessage(byte[] msg) {
       byte[] size = BitConverter.GetBytes(msg.Length);

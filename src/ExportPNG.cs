@@ -48,7 +48,7 @@ public static class ExportPNG
                         string.Equals(f, ".png") ? ImageFormat.Png :
                         string.Equals(f, ".tiff") ? ImageFormat.Tiff :
                         string.Equals(f, ".wmf") ? ImageFormat.Wmf :
-                        PrintfModule.PrintFormatToStringThen<ImageFormat, FSharpFunc<string, ImageFormat>>((FSharpFunc<string, ImageFormat>)(new FormatFailure()), new PrintfFormat<FSharpFunc<string, ImageFormat>, Unit, string, ImageFormat, string>("Bad image format: %s")).Invoke(format)));
+                        PrintfModule.PrintFormatToStringThen<ImageFormat, FSharpFunc<string, ImageFormat>>(new FormatFailure(), new PrintfFormat<FSharpFunc<string, ImageFormat>, Unit, string, ImageFormat, string>("Bad image format: %s")).Invoke(format)));
     }
   }
 

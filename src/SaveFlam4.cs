@@ -15,10 +15,10 @@ public static class SaveFlam4
   internal static XmlNode CreateCoefsNode(XmlDocument outputXML, FlameData.Affine coefs) {
     XmlNode newCoefs = outputXML.CreateNode(System.Xml.XmlNodeType.Element, "coefs", null);
     Action<string, float> addCoef = (name, value) => {
-      string text = Convert.ToString(value, (IFormatProvider)CultureInfo.InvariantCulture);
+      string text = Convert.ToString(value, CultureInfo.InvariantCulture);
       XmlAttribute atr = outputXML.CreateAttribute(name);
       atr.Value = text;
-      Helper.op_LessPlus(newCoefs, (XmlNode)atr);
+      Helper.op_LessPlus(newCoefs, atr);
     };
     addCoef("a", coefs.coefficientAValue);
     addCoef("b", coefs.coefficientBValue);
@@ -66,7 +66,7 @@ public static class SaveFlam4
     internal AppendHexChannel() {
     }
     public override string Invoke(string str, float channel) {
-        return str + Convert.ToString(BitConverter.ToInt32(BitConverter.GetBytes(channel), 0), (int)(16));
+        return str + Convert.ToString(BitConverter.ToInt32(BitConverter.GetBytes(channel), 0), 16);
     }
   }
   [Serializable]

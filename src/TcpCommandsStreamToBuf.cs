@@ -9,7 +9,7 @@ public static partial class TcpCommands
   public static byte[] streamToBuf(Stream stream)
 {
   byte[] buf = ArrayModule.ZeroCreate<byte>((int) stream.Length);
-  FSharpAsync.RunSynchronously<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new TcpCommands.StreamBufferFunction(stream, buf)), (FSharpOption<int>) null, (FSharpOption<System.Threading.CancellationToken>) null);
+  FSharpAsync.RunSynchronously<Unit>(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Unit>(new TcpCommands.StreamBufferFunction(stream, buf)), null, null);
   return buf;
 }
 

@@ -25,7 +25,7 @@ public static class Flam4Server
         public void start()
         {            
             var comp = Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.TryFinally<Microsoft.FSharp.Core.Unit>(Microsoft.FSharp.Core.ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<Microsoft.FSharp.Core.Unit>(new Flam4Server.ConnectionLoop(this)), new Flam4Server.CloseConnection(this));
-            Microsoft.FSharp.Control.FSharpAsync.Start(Microsoft.FSharp.Control.FSharpAsync.Ignore(Microsoft.FSharp.Control.FSharpAsync.Catch(comp)), (Microsoft.FSharp.Core.FSharpOption<System.Threading.CancellationToken>)null);
+            Microsoft.FSharp.Control.FSharpAsync.Start(Microsoft.FSharp.Control.FSharpAsync.Ignore(Microsoft.FSharp.Control.FSharpAsync.Catch(comp)), null);
         }
     }
 
