@@ -201,18 +201,18 @@ public static partial class GenerateKernel  {
   }
   internal sealed class LeafSequence : GeneratedSequenceBase<DecisionTree>
   {
-    public FSharpList<XformNodeLink> xformNode;
-    public XformNodeLink node;
+    public FSharpList<XformNodeLink> links;
+    public XformNodeLink link;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public IEnumerator<XformNodeLink> @enum;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public int pc;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public DecisionTree current;
-    public LeafSequence(FSharpList<XformNodeLink> xformNode, XformNodeLink node, IEnumerator<XformNodeLink> @enum, int pc, DecisionTree current)
+    public LeafSequence(FSharpList<XformNodeLink> links, XformNodeLink link, IEnumerator<XformNodeLink> @enum, int pc, DecisionTree current)
     {
-      this.xformNode = xformNode;
-      this.node = node;
+      this.links = links;
+      this.link = link;
       this.@enum = @enum;
       this.pc = pc;
       this.current = current;
@@ -226,21 +226,21 @@ public static partial class GenerateKernel  {
           advance = false;
           break;
         case 3:
-          node = null;
+          link = null;
           break;
         case 4:
           this.current = null;
           return 0;
         default:
-          @enum = ((IEnumerable<XformNodeLink>)this.xformNode).GetEnumerator();
+          @enum = ((IEnumerable<XformNodeLink>)this.links).GetEnumerator();
           pc = 2;
           break;
       }
       if (advance && @enum.MoveNext())
       {
-        node = @enum.Current;
+        link = @enum.Current;
         pc = 3;
-        current = DecisionTree.NewLeaf(node);
+        current = DecisionTree.NewLeaf(link);
         return 1;
       }
       pc = 4;
@@ -277,7 +277,7 @@ public static partial class GenerateKernel  {
     [System.Diagnostics.DebuggerNonUserCode]
     public override IEnumerator<DecisionTree> GetFreshEnumerator()
     {
-      return new GenerateKernel.LeafSequence(xformNode, null, null, 0, null);
+      return new GenerateKernel.LeafSequence(links, null, null, 0, null);
     }
   }
   [Serializable]
@@ -301,9 +301,9 @@ public static partial class GenerateKernel  {
     public Regex stateRX;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public Regex discardRX;
-    public FSharpList<XformNodeLink> xformNode;
+    public FSharpList<XformNodeLink> links;
     public bool initial;
-    internal DecisionTreeKernelBuilder(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, FSharpList<XformNodeLink> xformNode, bool initial)
+    internal DecisionTreeKernelBuilder(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, FSharpList<XformNodeLink> links, bool initial)
     {
       this.labelRX = labelRX;
       this.weightRX = weightRX;
@@ -314,13 +314,13 @@ public static partial class GenerateKernel  {
       this.opacityRX = opacityRX;
       this.stateRX = stateRX;
       this.discardRX = discardRX;
-      this.xformNode = xformNode;
+      this.links = links;
       this.initial = initial;
     }
     public override Tuple<string, string> Invoke(string code)
     {
       FSharpFunc<DecisionTree, float> getWeight = new GenerateKernel.NodeWeightFunction();
-      DecisionTree head = GenerateKernel.BuildDecisionTree(getWeight, this.xformNode).Head;
+      DecisionTree head = GenerateKernel.BuildDecisionTree(getWeight, this.links).Head;
       string str = "if (rnd <= (float)@weight@)\r\n@TAB@{\r\n@TAB@\t@left@\r\n@TAB@}\r\n@TAB@" + "else\r\n@TAB@{\r\n@TAB@\t@right@\r\n@TAB@}";
       return new Tuple<string, string>(code, GenerateKernel.BuildTreeKernelCode(this.labelRX, this.weightRX, this.tabRX, this.leftRX, this.rightRX, this.nodeIndexRX, this.opacityRX, this.stateRX, this.discardRX, this.initial, head, str, 1, 0f));
     }
@@ -689,17 +689,17 @@ public static partial class GenerateKernel  {
   internal sealed class NodeLinkSequence : GeneratedSequenceBase<XformNodeLink>
   {
     public KeyValuePair<string, XformNode> Entry;
-    public XformNodeLink node;
+    public XformNodeLink link;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public IEnumerator<XformNodeLink> @enum;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public int pc;
     [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
     public XformNodeLink current;
-    public NodeLinkSequence(KeyValuePair<string, XformNode> entry, XformNodeLink node, IEnumerator<XformNodeLink> @enum, int pc, XformNodeLink current)
+    public NodeLinkSequence(KeyValuePair<string, XformNode> entry, XformNodeLink link, IEnumerator<XformNodeLink> @enum, int pc, XformNodeLink current)
     {
       this.Entry = entry;
-      this.node = node;
+      this.link = link;
       this.@enum = @enum;
       this.pc = pc;
       this.current = current;
@@ -713,7 +713,7 @@ public static partial class GenerateKernel  {
           advance = false;
           break;
         case 3:
-          node = null;
+          link = null;
           break;
         case 4:
           current = null;
@@ -725,9 +725,9 @@ public static partial class GenerateKernel  {
       }
       if (advance && @enum.MoveNext())
       {
-        node = @enum.Current;
+        link = @enum.Current;
         pc = 3;
-        current = node;
+        current = link;
         return 1;
       }
       pc = 4;
@@ -1128,9 +1128,9 @@ public static partial class GenerateKernel  {
       }
       return decisionTree;
   }
-  internal static FSharpList<DecisionTree> BuildDecisionTree(FSharpFunc<DecisionTree, float> getWeight, FSharpList<XformNodeLink> xformNode)
+  internal static FSharpList<DecisionTree> BuildDecisionTree(FSharpFunc<DecisionTree, float> getWeight, FSharpList<XformNodeLink> links)
   {
-    return GenerateKernel.CombineLightestNodes(getWeight, SeqModule.ToList<DecisionTree>(new GenerateKernel.LeafSequence(xformNode, null, null, 0, null)));
+    return GenerateKernel.CombineLightestNodes(getWeight, SeqModule.ToList<DecisionTree>(new GenerateKernel.LeafSequence(links, null, null, 0, null)));
   }
   internal static string BuildTreeKernelCode(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, bool initial, DecisionTree decisionTree, string code, int tabStop, float weight)
   {
@@ -1166,9 +1166,9 @@ public static partial class GenerateKernel  {
     }
     return result;
   }
-  internal static FSharpFunc<string, Tuple<string, string>> CreateNodeCodeReplacer(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, FSharpList<XformNodeLink> xformNode, bool initial)
+  internal static FSharpFunc<string, Tuple<string, string>> CreateNodeCodeReplacer(Regex labelRX, Regex weightRX, Regex tabRX, Regex leftRX, Regex rightRX, Regex nodeIndexRX, Regex opacityRX, Regex stateRX, Regex discardRX, FSharpList<XformNodeLink> links, bool initial)
   {
-    return new GenerateKernel.DecisionTreeKernelBuilder(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, xformNode, initial);
+    return new GenerateKernel.DecisionTreeKernelBuilder(labelRX, weightRX, tabRX, leftRX, rightRX, nodeIndexRX, opacityRX, stateRX, discardRX, links, initial);
   }
   internal static FSharpFunc<string, string> CreateBranchReplacer(Regex branchRX, FSharpList<string> codeSegs)
   {
