@@ -33,26 +33,26 @@ public static partial class GPUMem
             slices = slices + 1L;
         }
     }
-    internal static unsafe void AddStagingPageToMerge(BufferManager s, int deviceIndex, PageDescription desc, Unit unitVar0)
+    internal static unsafe void AddStagingPageToMerge(BufferManager manager, int deviceIndex, PageDescription desc, Unit unitVar0)
     {
-        IntPtr pagePointer = s.deviceStagingPagePointers[deviceIndex][desc.MappedGpuPageSlot];
+        IntPtr pagePointer = manager.deviceStagingPagePointers[deviceIndex][desc.MappedGpuPageSlot];
         int lastIndex;
         int index = 0;
-        lastIndex = (int)s._pageSize / 4 - 1;
+        lastIndex = (int)manager._pageSize / 4 - 1;
         if (lastIndex >= index)
             do
-                s.mergeBuffer[desc.AbsolutePageNumber][index] = s.mergeBuffer[desc.AbsolutePageNumber][index] + *((float*)pagePointer.ToPointer() + index);
+                manager.mergeBuffer[desc.AbsolutePageNumber][index] = manager.mergeBuffer[desc.AbsolutePageNumber][index] + *((float*)pagePointer.ToPointer() + index);
             while (++index != lastIndex + 1);
     }
-    internal static unsafe void CopyStagingPageToMerge(BufferManager s, int deviceIndex, PageDescription desc, Unit unitVar0)
+    internal static unsafe void CopyStagingPageToMerge(BufferManager manager, int deviceIndex, PageDescription desc, Unit unitVar0)
     {
-        IntPtr pagePointer = s.deviceStagingPagePointers[deviceIndex][desc.MappedGpuPageSlot];
+        IntPtr pagePointer = manager.deviceStagingPagePointers[deviceIndex][desc.MappedGpuPageSlot];
         int lastIndex;
         int index = 0;
-        lastIndex = (int)s._pageSize / 4 - 1;
+        lastIndex = (int)manager._pageSize / 4 - 1;
         if (lastIndex >= index)
             do
-                s.mergeBuffer[desc.AbsolutePageNumber][index] = *((float*)pagePointer.ToPointer() + index);
+                manager.mergeBuffer[desc.AbsolutePageNumber][index] = *((float*)pagePointer.ToPointer() + index);
             while (++index != lastIndex + 1);
     }
 
@@ -1121,8 +1121,7 @@ public static partial class GPUMem
         }
         public override int Invoke(Tuple<int, int> tupledArg)
         {
-            int absPageNumber = tupledArg.Item1;
-            return absPageNumber;
+            return tupledArg.Item1;
         }
     }
     [Serializable]
