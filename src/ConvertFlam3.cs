@@ -113,9 +113,9 @@ public static partial class ConvertFlam3
         {
         }
 
-        public override float Invoke(XmlNode attr)
+        public override float Invoke(XmlNode color)
         {
-            return float.Parse(Helper.op_AtQmarkGreater(attr, "index", "0"), NumberStyles.Float, CultureInfo.InvariantCulture);
+            return float.Parse(Helper.op_AtQmarkGreater(color, "index", "0"), NumberStyles.Float, CultureInfo.InvariantCulture);
         }
     }
 
@@ -432,16 +432,16 @@ public static partial class ConvertFlam3
     internal sealed class NodeListEnumeratorFactory : FSharpFunc<Unit, IEnumerator>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public XmlNodeList x;
+        public XmlNodeList nodes;
 
-        internal NodeListEnumeratorFactory(XmlNodeList x)
+        internal NodeListEnumeratorFactory(XmlNodeList nodes)
         {
-            this.x = x;
+            this.nodes = nodes;
         }
 
         public override IEnumerator Invoke(Unit unitVar)
         {
-            return x.GetEnumerator();
+            return nodes.GetEnumerator();
         }
     }
 
@@ -474,8 +474,8 @@ public static partial class ConvertFlam3
     internal sealed class NodeListSequence : GeneratedSequenceBase<XmlNode>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        public XmlNodeList x;
-        public XmlNode attr;
+        public XmlNodeList nodes;
+        public XmlNode node;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public IEnumerator<XmlNode> @enum;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -483,10 +483,10 @@ public static partial class ConvertFlam3
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public XmlNode current;
 
-        public NodeListSequence(XmlNodeList x, XmlNode attr, IEnumerator<XmlNode> @enum, int pc, XmlNode current)
+        public NodeListSequence(XmlNodeList nodes, XmlNode node, IEnumerator<XmlNode> @enum, int pc, XmlNode current)
         {
-            this.x = x;
-            this.attr = attr;
+            this.nodes = nodes;
+            this.node = node;
             this.@enum = @enum;
             this.pc = pc;
             this.current = current;
@@ -504,19 +504,19 @@ public static partial class ConvertFlam3
             {
                 if (this.pc == 3)
                 {
-                    this.attr = null;
+                    this.node = null;
                 }
                 else
                 {
-                    this.@enum = RuntimeHelpers.EnumerateFromFunctions<IEnumerator, XmlNode>(new NodeListEnumeratorFactory(this.x), new NodeMoveNext(), new NodeCurrent()).GetEnumerator();
+                    this.@enum = RuntimeHelpers.EnumerateFromFunctions<IEnumerator, XmlNode>(new NodeListEnumeratorFactory(this.nodes), new NodeMoveNext(), new NodeCurrent()).GetEnumerator();
                     this.pc = 2;
                 }
 
                 if (this.@enum.MoveNext())
                 {
-                    this.attr = this.@enum.Current;
+                    this.node = this.@enum.Current;
                     this.pc = 3;
-                    this.current = this.attr;
+                    this.current = this.node;
                     return 1;
                 }
             }
@@ -548,7 +548,7 @@ public static partial class ConvertFlam3
         [DebuggerNonUserCode]
         public override IEnumerator<XmlNode> GetFreshEnumerator()
         {
-            return new NodeListSequence(this.x, null, null, 0, null);
+            return new NodeListSequence(this.nodes, null, null, 0, null);
         }
 
         public override bool CheckClose
@@ -591,9 +591,9 @@ public static partial class ConvertFlam3
         {
         }
 
-        public override string Invoke(XmlNode attr)
+        public override string Invoke(XmlNode color)
         {
-            return Helper.op_AtQmarkGreater(attr, "rgb", "0 0 0");
+            return Helper.op_AtQmarkGreater(color, "rgb", "0 0 0");
         }
     }
 
