@@ -74,11 +74,11 @@ public static class SaveFlam4
     internal FormatHexColor() {
     }
     public override string Invoke(Tuple<float, float, float, float> tupledArg) {
-        float a = tupledArg.Item1;
-        float b = tupledArg.Item2;
-        float c = tupledArg.Item3;
-        float d = tupledArg.Item4;
-        return ListModule.Fold<float, string>(new AppendHexChannel(), "", FSharpList<float>.Cons(a, FSharpList<float>.Cons(b, FSharpList<float>.Cons(c, FSharpList<float>.Empty))));
+        float red = tupledArg.Item1;
+        float green = tupledArg.Item2;
+        float blue = tupledArg.Item3;
+        float alpha = tupledArg.Item4;
+        return ListModule.Fold<float, string>(new AppendHexChannel(), "", FSharpList<float>.Cons(red, FSharpList<float>.Cons(green, FSharpList<float>.Cons(blue, FSharpList<float>.Empty))));
     }
   }
 }
